@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PopupScreenBehavior : MonoBehaviour
+{
+    public void Close()
+    {
+        Destroy(gameObject);
+    }
+}

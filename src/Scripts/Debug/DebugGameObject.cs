@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DebugGameObject : MonoBehaviour
+{
+    private void Awake()
+    {
+        gameObject.SetActive(false);
+    }
+}
