@@ -62,6 +62,17 @@ public partial class EnvironmentView : MonoBehaviour
 	#endregion
 
 	#region Environment Management
+	void OnMoveToEnvironment(Dictionary<string, object> message)
+	{
+		EventManager.TriggerEvent("ShowLoadingScreen", null);
+
+		string assetKey = "Environments/" + (string)message["DestinationKey"];
+		bool goToTopKnot = (bool)message["GoToTopKnot"];
+		bool inConversation = message.ContainsKey("InConversation") && (bool)message["InConversation"];
+
+		Addressables.LoadAssetAsync<GameObject>(assetKey).Completed += handle => OnEnvironmentLoaded(handle, assetKey, goToTopKnot, inConversation);
+	}
+
 	void OnEnvironmentLoaded(AsyncOperationHandle<GameObject> handleToCheck, string assetKey, bool goToTopKnot, bool inConversation)
 	{
 		if (handleToCheck.Status == AsyncOperationStatus.Succeeded)
@@ -89,7 +100,7 @@ public partial class EnvironmentView : MonoBehaviour
 		fullEnvironment = newEnv.transform as RectTransform;
 		UpdatePanningBounds();
 
-		EventManager.TriggerEvent("HideLoadingScreen");
+		EventManager.TriggerEvent("HideLoadingScreen", null);
 
 		//If this is just thereason for a page turn, we want to go ot the top knot
 		if (goToTopKnot)

@@ -148,6 +148,11 @@ public partial class GameManager : MonoBehaviour
             EventManager.TriggerEvent("MoveToEnvironment", messageData);
       }
 
+      public void MoveToScreen(string screenName)
+      {
+            Addressables.LoadAssetAsync<GameObject>("Screens/" + screenName).Completed += OnScreenLoaded;
+      }
+
       private void OnScreenLoaded(AsyncOperationHandle<GameObject> obj)
       {
             switch (obj.Status)

@@ -203,7 +203,7 @@ public class StageManager : MonoBehaviour
 		charactersOnStage[characterName].BringToFront();
 	}
 
-	public void ToggleStage(bool flag, float fadeDuration = 0f)
+	public void ToggleStage(bool flag = true, float fadeDuration = 0f)
 	{
 		if (fadeDuration > 0f)
 		{
@@ -292,7 +292,7 @@ public class StageManager : MonoBehaviour
 		{
 			if (item.Value.gameObject.activeSelf)
 			{
-				item.Value.HideImage(force: true);
+				item.Value.HideImage(immediate: true);
 			}
 		}
 	}
@@ -443,14 +443,14 @@ public class StageManager : MonoBehaviour
 				.OnComplete(delegate
 				{
 					IsAnimatingFade = false;
-					DialogView.Instance.FadeOut(0.25f, justShowText: true);
+					DialogView.Instance.FadeOut(0.25f, clearDialog: true);
 					GameManager.Instance.ToggleHUD(flag: false, 0.25f);
 					onComplete?.Invoke();
 				});
 			return;
 		}
 		overlay.color = color;
-		DialogView.Instance.FadeOut(0f, justShowText: true);
+		DialogView.Instance.FadeOut(0f, clearDialog: true);
 		GameManager.Instance.ToggleHUD(flag: false, 0f);
 		onComplete?.Invoke();
 	}
@@ -474,7 +474,7 @@ public class StageManager : MonoBehaviour
 			});
 	}
 
-	public void ToggleLetterBox(bool flag, float duration = 0f)
+	public void ToggleLetterBox(bool flag = true, float duration = 0f)
 	{
 		letterbox.ToggleLetterbox(flag, duration);
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.U2D;
@@ -116,5 +117,10 @@ public partial class SaveFileView : MonoBehaviour
 
             _playerEnvironmentThumb.sprite = _locationThumbSprites.GetSprite("save_thumb_" + data.GameState.environment);
         }
+    }
+
+    private static string SplitCamelCase(string name)
+    {
+        return Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", " ");
     }
 }

@@ -448,6 +448,11 @@ public partial class DialogView : MonoBehaviour {
 		Addressables.Release(ArcadeScreenAsynchOperationHandle);
 	}
 
+	private void ShowArcadeScreenChoices() {
+		ArcadeScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/ArcadeScreen");
+		ArcadeScreenAsynchOperationHandle.Completed += ArcadeScreenLoaded;
+	}
+
 	private void ArcadeScreenLoaded(AsyncOperationHandle<GameObject> obj) {
 		if (obj.Status != AsyncOperationStatus.Succeeded) {
 			if (obj.Status == AsyncOperationStatus.Failed) {
@@ -476,6 +481,11 @@ public partial class DialogView : MonoBehaviour {
 	public void CloseNameEntry() {
 		Destroy(nameInputScreen);
 		Addressables.Release(NameInputScreenAsynchOperationHandle);
+	}
+
+	private void ShowNameEntryScreen() {
+		NameInputScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/NameEntryScreen");
+		NameInputScreenAsynchOperationHandle.Completed += NameEntryScreen;
 	}
 
 	private void NameEntryScreen(AsyncOperationHandle<GameObject> obj) {
@@ -516,6 +526,11 @@ public partial class DialogView : MonoBehaviour {
 			Addressables.Release(WhoDunnitScreenAsynchOperationHandle);
 		});
 		Addressables.Release(WhoDunnitScreenAsynchOperationHandle);
+	}
+
+	private void ShowWhoDunnitScreenChoices() {
+		WhoDunnitScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/WhoDunnitScreen");
+		WhoDunnitScreenAsynchOperationHandle.Completed += WhoDunnitScreenLoaded;
 	}
 
 	//load whodunnit screen choices
@@ -568,6 +583,15 @@ public partial class DialogView : MonoBehaviour {
 			Addressables.Release(LibraryMapScreenAsynchOperationHandle);
 		});
 		Addressables.Release(LibraryMapScreenAsynchOperationHandle);
+	}
+
+	//load library map screen once, whether prepared or shown with the choices
+	private void ShowLibraryMapScreenChoices() {
+		if (LibraryMapScreenAsynchOperationHandle.IsValid()) {
+			return;
+		}
+		LibraryMapScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/LibraryMapScreen");
+		LibraryMapScreenAsynchOperationHandle.Completed += LibraryMapScreenLoaded;
 	}
 
 	//load library map screen choices
