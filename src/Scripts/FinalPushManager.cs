@@ -64,7 +64,7 @@ public partial class FinalPushManager : MonoBehaviour
         }
         else
         {
-             runnerGameController.StartLevel(level);
+             runnerGameController.StartLevel(level, finalPushLevel: true);
             Time.timeScale = PlayerPrefs.GetFloat("MinigameSpeed", 1);
         }
     }
@@ -99,7 +99,7 @@ public partial class FinalPushManager : MonoBehaviour
                     runnerGameRoot.transform.position = new Vector3(-15.01f, 0.14f, 0);
                     runnerGameController = runnerGameRoot.GetComponentInChildren<TrackManager>();
                     //we bind the level now, but we don't start because the game will crash if it starts before the user hits start
-                    runnerGameController.Init(_readyLevelData);
+                    runnerGameController.Init(_readyLevelData, finalPushLevel: true);
                     _readyLevelData = null;
 
 

@@ -61,6 +61,19 @@ public class RunnerGameManager : MonoBehaviour
         this.gameObject.SetActive(false);
     }
 
+    public void BootGame(int levelID)
+    {
+        TurnOffGame();
+        _readyLevelData = levelsDB.GetlevelByID(levelID);
+        this.gameObject.SetActive(true);
+        levelIDText.text = levelID.ToString();
+        UpdatePlayerName();
+        AudioManager.Instance.PlaySFX(dreamGearStartSfx);
+
+        RunnerGameAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Minigames/Runner");
+        RunnerGameAsynchOperationHandle.Completed += RunnerGameLoaded;
+    }
+
     public void TurnOffGame()
     {
         if (runnerGameRoot != null)
