@@ -93,7 +93,7 @@ public class EventManager : MonoBehaviour
 
         if (Instance.eventDictionary.TryGetValue(eventName, out thisEvent))
         {
-            thisEvent.Invoke(message);
+            thisEvent?.Invoke(message);
         }
     }
 }
