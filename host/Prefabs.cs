@@ -183,6 +183,12 @@ static partial class Prefabs
 			B.Set(cycle, "screenAssets", new[] { B.Spr("poster_0"), B.Spr("poster_1"), B.Spr("poster_2") });
 			Host.AddPersistentListener(poster.onClick, cycle.UpdateImage);
 		}
+		if (name == "Final_Push")
+		{
+			var fpm = B.Go("FinalPush", go.transform).AddComponent<FinalPushManager>();
+			B.Set(fpm, "_runnerLevelsDB", LevelsDB);
+			B.Set(fpm, "debugLevelNameText", B.Text("FinalPushLevel", fpm.transform));
+		}
 		return go;
 	}
 }

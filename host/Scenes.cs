@@ -83,10 +83,6 @@ static partial class Scenes
 		loading.AddComponent<LoadingScreen>();
 		B.Text("LoadingText", loading.transform, "Caricamento...");
 		DreamGear(canvasT, cam);
-		var fp = B.Go("FinalPush", canvasT);
-		var fpm = fp.AddComponent<FinalPushManager>();
-		B.Set(fpm, "_runnerLevelsDB", Prefabs.LevelsDB);
-		B.Set(fpm, "debugLevelNameText", B.Text("FinalPushLevel", fp.transform));
 
 		var story = Root("StoryManager").gameObject.AddComponent<StoryManager>();
 		B.Set(story, "inkJSONAsset", new TextAsset(HostProgram.Asset("Ink/Story.json")));

@@ -1,0 +1,37 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests : Play
+{
+	[Fact] // job 12
+	public void SavedSlotIsWrittenAndLoadingItInANewRunRestoresTheGame()
+	{
+		NewGame();
+		Free();
+		Knot("Dialogo");
+		Do("press Escape", "wait 0.2", "click PauseScreen/Save", "click Slot(Clone)");
+		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SaveData.data")));
+		Assert.Equal("Mario", Text("Slot(Clone)/PlayerName"));
+		Assert.Equal("Name Entry", Text("Slot(Clone)/Location"));
+		Title();
+		Mark();
+		Do("click TitleScreen(Clone)/LoadGame", "click Slot(Clone)", "wait 1");
+		Assert.Equal("Mario", StoryManager.Instance.GetPlayerName());
+		Assert.Equal("Name_Entry", GameManager.Instance.GetEnvironmentName());
+		Saw("Dialog: Capotreno, chi ha trovato il corpo?");
+		Assert.Contains(StageManager.Instance.GetState().StageCharacters, c => c.Name == "barry");
+		Assert.Contains("♪notte playing", Shown);
+	}
+
+	[Fact]
+	public void EmptySlotIsNotOfferedForLoading()
+	{
+		Title();
+		Do("click TitleScreen(Clone)/LoadGame");
+		Mark();
+		Do("click Slot(Clone)");
+		Saw("Refused: Slot(Clone) is not interactable");
+		Assert.NotNull(Obj("TitleScreen(Clone)"));
+	}
+}
