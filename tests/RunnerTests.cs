@@ -26,6 +26,7 @@ public class RunnerTests : Play
 		Do("hold RightArrow", "wait 0.5", "release RightArrow", "hold Space", "wait 0.3", "release Space");
 		Reached("Incredibile! Sei pronto", 40);
 		Saw("Rings: 3/3");
+		Saw("SFXSource: ♪ runner_Ring");
 		Wait(6);
 		Assert.Single(Regex.Matches(Since, "Found Tag expression: happy"));
 		NotSaw("Peccato");

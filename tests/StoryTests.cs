@@ -239,8 +239,13 @@ public class StoryTests : Play
 	public void MusicPlaysByKeyWithFadeAndFollowsTheVolume()
 	{
 		NewGame();
+		Assert.Contains("UISFXSource: ♪ ui_confirm", Log);
 		Assert.Contains("♪notte playing", Shown);
+		Mark();
+		AudioManager.Instance.PlayAddressableSFX("oggetto");
+		AudioManager.Instance.PlayAddressableSFX("oggetto");
 		Wait(2);
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(Since, "(?m)^SFXSource: ♪ oggetto"));
 		Do("press Escape", "wait 0.2", "click PauseScreen/Settings", "click TabGraphicsAudio", "set MusicVolume 0.3");
 		Assert.Contains("♪notte playing vol 0.3", Shown);
 	}

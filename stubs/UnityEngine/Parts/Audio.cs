@@ -1,4 +1,4 @@
-// Stand-in for Unity audio (AudioSource, AudioClip, AudioListener, AudioMixer): plain, no sound.
+// Stand-in for Unity audio (AudioSource, AudioClip, AudioListener, AudioMixer): plain, no sound; a played clip prints `name: ♪ clip`.
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -27,9 +27,11 @@ namespace UnityEngine
 		public bool ignoreListenerPause { get => m_IgnoreListenerPause; set => m_IgnoreListenerPause = value; }
 		public bool isPlaying => _playing && (m_Loop || m_Clip == null || Time.unscaledTime - _startedAt < m_Clip.length);
 
-		public void Play() { _playing = m_Clip != null; _startedAt = Time.unscaledTime; }
+		public void Play() { _playing = m_Clip != null; _startedAt = Time.unscaledTime; Print(m_Clip); }
 		public void Stop() => _playing = false;
-		public void PlayOneShot(AudioClip clip) { }
+		public void PlayOneShot(AudioClip clip) => Print(clip);
+
+		void Print(AudioClip played) { if (played != null) System.Console.WriteLine(name + ": \u266a " + played.name); }
 	}
 
 	public static partial class Host
