@@ -384,6 +384,7 @@ static partial class Scenes
 		var slots = B.Go("Slots", go.transform);
 		var slot = B.Btn("Slot", slots.transform, null, null, false);
 		var v = slot.gameObject.AddComponent<SaveFileView>();
+		B.Set(slot.gameObject.AddComponent<TriggerEventButton>(), "_eventName", "OnLoadingSave");
 		B.Set(v, "_slotNumber", B.Text("SlotNumber", slot.transform));
 		var withData = new List<Graphic> { B.Text("PlayerName", slot.transform), B.Text("DateTime", slot.transform), B.Text("Location", slot.transform) };
 		var thumb = B.Img("Thumbnail", slot.transform);
