@@ -111,6 +111,9 @@ public class StoryTests : Play
 		Do("click CloseZoom", "click CloseInventory");
 		Reached("Prendi anche la chiave d'ottone e la lettera strappata.");
 		Assert.NotNull(Obj("LetterClueIcon"));
+		Do("press Escape", "wait 0.2", "click QuitToTitle", "wait 1", "click NewGame", "wait 1");
+		Assert.Equal(0f, Obj("InventoryButton").GetComponent<CanvasGroup>().alpha);
+		Assert.Null(Obj("LetterClueIcon"));
 	}
 
 	[Fact] // job 5

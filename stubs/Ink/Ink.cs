@@ -86,7 +86,6 @@ namespace Ink.Runtime
 		public delegate void VariableObserver(string variableName, object newValue);
 
 		internal readonly JsValue _js;
-		bool _resetting;
 		readonly Dictionary<string, List<VariableObserver>> _observers = new Dictionary<string, List<VariableObserver>>();
 
 		public Story(string jsonString)
@@ -106,12 +105,7 @@ namespace Ink.Runtime
 
 		public string Continue() => InkJs.Call("cont", _js) is var t && t.IsString() ? t.AsString() : null;
 		public void ChooseChoiceIndex(int choiceIdx) => InkJs.Call("choose", _js, choiceIdx);
-		public void ResetState()
-		{
-			_resetting = true;
-			try { InkJs.Call("reset", _js); }
-			finally { _resetting = false; }
-		}
+		public void ResetState() => InkJs.Call("reset", _js);
 
 		public void ChoosePathString(string path, bool resetCallstack = true, params object[] arguments) =>
 			InkJs.Call("path", new object[] { _js, path, resetCallstack }.Concat(arguments ?? new object[0]).ToArray());
@@ -125,7 +119,6 @@ namespace Ink.Runtime
 			{
 				InkJs.Call("observe", _js, variableName, new ClrFunction(InkJs.Engine, "observer", (self, args) =>
 				{
-					if (_resetting) return JsValue.Undefined;
 					var value = InkJs.ToCs(args[1]);
 					foreach (var o in _observers[variableName].ToArray()) o(variableName, value);
 					return JsValue.Undefined;
