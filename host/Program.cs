@@ -107,17 +107,17 @@ public static class HostProgram
 			var c = parent.transform.GetChild(child).gameObject;
 			return !activeOnly || c.activeSelf ? c : null;
 		}
-		int index = 0;
+		int index = -1;
 		if (spec.EndsWith("]") && spec.LastIndexOf('[') > 0)
 		{
 			int open = spec.LastIndexOf('[');
 			if (int.TryParse(spec.Substring(open + 1, spec.Length - open - 2), out index)) spec = spec.Substring(0, open);
-			else index = 0;
+			else index = -1;
 		}
 		var matches = All(activeOnly).Where(p => p.path == spec || p.path.EndsWith("/" + spec)).Select(p => p.go).ToList();
-		if (index == 0 && matches.Count > 1)
+		if (index < 0)
 			return matches.FirstOrDefault(g => g.GetComponent<Selectable>() is Selectable s && s.IsInteractable())
-				?? matches.FirstOrDefault(g => g.GetComponent<Selectable>() != null) ?? matches[0];
+				?? matches.FirstOrDefault(g => g.GetComponent<Selectable>() != null) ?? matches.FirstOrDefault();
 		return index < matches.Count ? matches[index] : null;
 	}
 

@@ -426,6 +426,7 @@ static partial class Scenes
 		var go = B.Go("DreamGear", canvas);
 		var rgm = go.AddComponent<RunnerGameManager>();
 		var anim = go.AddComponent<Animator>();
+		go.AddComponent<DreamGearHideClip>();
 		Host.SetAnimatorClips(anim, Host.Clip("DreamGearBoot", 2f, "BootAnimationFinished"), new Dictionary<string, AnimationClip>
 		{
 			{ "PlayerWon", Host.Clip("DreamGearWin", 3f, "WinAnimationFinished") },
@@ -439,7 +440,6 @@ static partial class Scenes
 		rgm.minigameMusic = B.Sfx("dreamgear", 90f);
 		rgm.minigameMusicAddress = "dreamgear";
 		rgm.dreamGearStartSfx = B.Sfx("dreamgear_start");
-		RunnerHud(go.transform, "");
 		B.Btn("Retry", go.transform, rgm.RestartLevel, "Riprova");
 		B.Btn("CheatWin", go.transform, rgm.OnWin, "Vinci");
 		B.Btn("CheatLose", go.transform, rgm.OnLose, "Perdi");
@@ -470,7 +470,7 @@ static partial class Scenes
 		var ed = B.Add<RunnerLevelEditor>("LevelEditor", canvas);
 		B.Set(ed, "levelsDB", Prefabs.LevelsDB);
 		var edit = B.Tog("EditMode", canvas, "Modifica");
-		edit.SetIsOnWithoutNotify(!prototype);
+		edit.SetIsOnWithoutNotify(true);
 		B.Set(ed, "editMode", edit);
 		var ui = B.Go("EditorUI", canvas);
 		B.Set(ed, "editorUI", ui);
@@ -522,4 +522,10 @@ static partial class Scenes
 		pm.doTrain = true;
 		pm.RingsToWin = 15;
 	}
+}
+
+// Stand-in for the DreamGear hide clip's active-state curve: the clip ends with the DreamGear switched off.
+public class DreamGearHideClip : MonoBehaviour
+{
+	void OnDreamGearHidden() => gameObject.SetActive(false);
 }

@@ -99,6 +99,8 @@ public class EditorTests : Play
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Null(Obj("PrototypeMenu"));
 		Assert.Equal("train_front", Obj("PrototypeTrain").GetComponent<SpriteRenderer>().sprite.name);
+		Do("click EditMode", "wait 4");
+		Assert.True(Obj("ProgressFill").GetComponent<RectTransform>().anchorMax.x > 0);
 		Do("click QuitPrototype");
 		Assert.True(Host.QuitRequested);
 	}

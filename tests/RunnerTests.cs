@@ -40,6 +40,8 @@ public class RunnerTests : Play
 		Assert.True(Obj("ProgressFill").GetComponent<RectTransform>().anchorMax.x > 0);
 		Do("click CheatLose");
 		Reached("Peccato. Riprovi?", 5);
+		Wait(1);
+		Assert.Null(Obj("DreamGear"));
 		Next();
 		Mark();
 		Do("click Choice(Clone)[0]");

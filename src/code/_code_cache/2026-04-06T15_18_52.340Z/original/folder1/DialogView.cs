@@ -449,6 +449,9 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowArcadeScreenChoices() {
+		if (ArcadeScreenAsynchOperationHandle.IsValid()) {
+			return;
+		}
 		ArcadeScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/ArcadeScreen");
 		ArcadeScreenAsynchOperationHandle.Completed += ArcadeScreenLoaded;
 	}
@@ -484,6 +487,9 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowNameEntryScreen() {
+		if (NameInputScreenAsynchOperationHandle.IsValid()) {
+			return;
+		}
 		NameInputScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/NameEntryScreen");
 		NameInputScreenAsynchOperationHandle.Completed += NameEntryScreen;
 	}
@@ -529,6 +535,9 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowWhoDunnitScreenChoices() {
+		if (WhoDunnitScreenAsynchOperationHandle.IsValid()) {
+			return;
+		}
 		WhoDunnitScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/WhoDunnitScreen");
 		WhoDunnitScreenAsynchOperationHandle.Completed += WhoDunnitScreenLoaded;
 	}
@@ -585,7 +594,6 @@ public partial class DialogView : MonoBehaviour {
 		Addressables.Release(LibraryMapScreenAsynchOperationHandle);
 	}
 
-	//load library map screen once, whether prepared or shown with the choices
 	private void ShowLibraryMapScreenChoices() {
 		if (LibraryMapScreenAsynchOperationHandle.IsValid()) {
 			return;
