@@ -1,6 +1,6 @@
 // The host: plays Unity's part for the game's scripts. Commands, one a line, echoed as "> line":
 //   wait [seconds]  (default 1; 60 frames a second)   press KEY | hold KEY | release KEY  (KeyCode names, or "mouse")
-//   click NAME      (NAME or a/b/path; "[n]" picks the n-th match, "path/#n" the n-th child)   set NAME VALUE   screen   scene NAME   quit
+//   click NAME      (NAME or a/b/path; "[n]" picks the n-th match, "path/#n" the n-th child)   hover NAME   set NAME VALUE   screen   scene NAME   quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,6 +67,7 @@ public static class HostProgram
 				case "hold": Down(arg); Host.Frame(); break;
 				case "release": Up(arg); Host.Frame(); break;
 				case "click": Click(arg); break;
+				case "hover": Hover(arg); break;
 				case "set": SetValue(arg); break;
 				case "screen": Console.Write(Screen()); break;
 				case "scene": SceneManager.LoadScene(arg); break;
@@ -138,6 +139,19 @@ public static class HostProgram
 		if (go.GetComponent<Button>() is Button b) b.onClick.Invoke();
 		else if (go.GetComponent<Toggle>() is Toggle t) t.isOn = !t.isOn;
 		else go.SendMessage("OnMouseDown");
+		Host.Frame();
+	}
+
+	static GameObject hovered;
+
+	// the mouse leaves what it was over and enters NAME
+	static void Hover(string spec)
+	{
+		var go = FindOrSay(spec);
+		if (go == null) return;
+		if (hovered != null) hovered.SendMessage("OnMouseExit");
+		hovered = go;
+		go.SendMessage("OnMouseEnter");
 		Host.Frame();
 	}
 

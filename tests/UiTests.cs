@@ -16,9 +16,9 @@ public class UiTests : Play
 		Next();
 		Wait(1);
 		var contessa = Obj("Contessa");
-		contessa.SendMessage("OnMouseEnter");
+		Do("hover Contessa");
 		Assert.Equal(1f, contessa.GetComponent<Image>().material.GetFloat("_GlowScale"));
-		contessa.SendMessage("OnMouseExit");
+		Do("hover Poster");
 		Assert.Equal(0f, contessa.GetComponent<Image>().material.GetFloat("_GlowScale"));
 		Do("click Poster");
 		Assert.Equal("poster_1", Obj("Poster").GetComponent<Image>().sprite.name);
