@@ -118,9 +118,5 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.EventSystems
 {
-	public class EventSystem : MonoBehaviour
-	{
-		public static EventSystem current { get; set; }
-		public bool IsPointerOverGameObject() => false;
-	}
+	public class EventSystem : MonoBehaviour { }
 }
