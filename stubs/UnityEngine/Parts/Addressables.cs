@@ -38,7 +38,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 		internal AsyncOp op;
 		internal AsyncOperationHandle(AsyncOp op) { this.op = op; }
 		public bool IsValid() => op != null && !op.released;
-		public bool IsDone => op != null && op.done;
 		public AsyncOperationStatus Status => op?.status ?? AsyncOperationStatus.None;
 		public object Result => op?.result;
 		public string DebugName => op?.key ?? "InvalidHandle";
@@ -54,7 +53,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 		internal AsyncOp op;
 		internal AsyncOperationHandle(AsyncOp op) { this.op = op; }
 		public bool IsValid() => op != null && !op.released;
-		public bool IsDone => op != null && op.done;
 		public AsyncOperationStatus Status => op?.status ?? AsyncOperationStatus.None;
 		public TObject Result => op?.result is TObject t ? t : default;
 		public string DebugName => op?.key ?? "InvalidHandle";

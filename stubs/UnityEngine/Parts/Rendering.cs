@@ -1,4 +1,4 @@
-// Stand-in for Unity rendering assets and components (Material, Texture2D, Sprite, SpriteRenderer, MeshRenderer, SpriteAtlas, ParticleSystem, TextAsset): data only.
+// Stand-in for Unity rendering assets and components (Material, Sprite, SpriteRenderer, MeshRenderer, SpriteAtlas, ParticleSystem, TextAsset): data only.
 using System;
 using System.Collections.Generic;
 
@@ -29,24 +29,9 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 scale) => _scales[name] = scale;
 	}
 
-	public class Texture : Object
-	{
-		public int width { get; protected set; }
-		public int height { get; protected set; }
-	}
-
-	public class Texture2D : Texture
-	{
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
-
 	public class Sprite : Object
 	{
-		public Rect rect { get; private set; }
-		public Texture2D texture { get; private set; }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-			new Sprite { texture = texture, rect = rect };
+		public Rect rect { get; internal set; }
 	}
 
 	public class Renderer : Component
@@ -112,12 +97,7 @@ namespace UnityEngine
 	public static partial class Host
 	{
 		// the host's: a blank 100x100 placeholder
-		public static Sprite Sprite(string name)
-		{
-			var s = UnityEngine.Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
-			s.name = name;
-			return s;
-		}
+		public static Sprite Sprite(string name) => new Sprite { name = name, rect = new Rect(0, 0, 100, 100) };
 
 		// the host's
 		public static U2D.SpriteAtlas SpriteAtlas(params Sprite[] sprites)
