@@ -10,6 +10,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 	internal class AsyncOp
 	{
 		internal string key;
+		internal int frame;
 		internal object result;
 		internal Func<object> load;
 		internal AsyncOperationStatus status;
@@ -81,14 +82,14 @@ namespace UnityEngine.AddressableAssets
 
 		private static void Tick()
 		{
-			var now = pending.ToArray();
-			pending.Clear();
+			var now = pending.FindAll(op => op.frame < Engine.frameIndex);
+			pending.RemoveAll(now.Contains);
 			foreach (var op in now) Engine.Safe(op.Complete);
 		}
 
 		private static AsyncOp Start(object key, Func<object> load)
 		{
-			var op = new AsyncOp { key = key?.ToString(), load = load };
+			var op = new AsyncOp { key = key?.ToString(), load = load, frame = Engine.frameIndex };
 			pending.Add(op);
 			return op;
 		}
