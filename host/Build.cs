@@ -104,10 +104,7 @@ static class B
 		if (arg is UnityEngine.Object o) call.objectArgument = o;
 		else if (arg != null) call.stringArgument = Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture);
 		if (e is UnityEvent ev) Host.AddPersistentListener(ev, call.Invoke);
-		else if (e is UnityEvent<bool> eb) Host.AddPersistentListener(eb, call.Invoke);
 		else if (e is UnityEvent<int> ei) Host.AddPersistentListener(ei, call.Invoke);
-		else if (e is UnityEvent<float> ef) Host.AddPersistentListener(ef, call.Invoke);
-		else if (e is UnityEvent<string> es) Host.AddPersistentListener(es, call.Invoke);
 	}
 
 	public static SimpleSpriteAnimator Anim(string name, Transform parent, bool rect, params string[] clips)
@@ -152,8 +149,5 @@ public class InspectorCall : MonoBehaviour
 		m.Invoke(target, hasArgument ? new[] { arg } : new object[0]);
 	}
 
-	public void Invoke(bool _) => Invoke();
 	public void Invoke(int _) => Invoke();
-	public void Invoke(float _) => Invoke();
-	public void Invoke(string _) => Invoke();
 }

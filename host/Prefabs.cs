@@ -62,8 +62,7 @@ static partial class Prefabs
 		foreach (var m in Music) Host.RegisterAddressable("Music/" + m, B.Sfx(m, 120f));
 		foreach (var s in Sfx) Host.RegisterAddressable("SFX/" + s, B.Sfx(s, 1f));
 
-		var items = JToken.Parse(HostProgram.Asset("Data/InventoryItems.json"));
-		foreach (var json in ItemsArray(items))
+		foreach (var json in (JArray)JObject.Parse(HostProgram.Asset("Data/InventoryItems.json"))["items"])
 		{
 			var item = ScriptableObject.CreateInstance<InventoryItem>();
 			JsonUtility.FromJsonOverwrite(json.ToString(), item);
@@ -71,13 +70,6 @@ static partial class Prefabs
 			if (item.ThumbnailCloseup == null) item.ThumbnailCloseup = B.Spr("item_" + item.NameSafe);
 			Host.RegisterAddressableLabel("InventoryItem", item);
 		}
-	}
-
-	static JArray ItemsArray(JToken t)
-	{
-		if (t is JArray a) return a;
-		foreach (var p in ((JObject)t).Properties()) if (p.Value is JArray pa) return pa;
-		return new JArray();
 	}
 
 	static GameObject Screen(string name)

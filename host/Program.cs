@@ -20,7 +20,6 @@ static class Program
 		string line;
 		while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
 		{
-			if (line.Trim() == "quit") { Console.WriteLine("> quit"); break; }
 			HostProgram.Command(line);
 		}
 	}

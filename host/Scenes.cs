@@ -86,13 +86,7 @@ static partial class Scenes
 
 		var story = Root("StoryManager").gameObject.AddComponent<StoryManager>();
 		B.Set(story, "inkJSONAsset", new TextAsset(HostProgram.Asset("Ink/Story.json")));
-		var audio = Root("AudioManager");
-		var am = audio.gameObject.AddComponent<AudioManager>();
-		B.Set(am, "sfxSource", B.Obj("SFXSource", audio).AddComponent<AudioSource>());
-		B.Set(am, "UIsfxSource", B.Obj("UISFXSource", audio).AddComponent<AudioSource>());
-		var music = B.Obj("MusicSource", audio).AddComponent<AudioSource>();
-		music.loop = true;
-		B.Set(am, "musicSource", music);
+		Audio();
 		Root("InventoryDB").gameObject.AddComponent<InventoryDB>();
 		Root("CurrentDisplayObserver").gameObject.AddComponent<CurrentDisplayObserver>();
 		var gm = Root("GameManager").gameObject.AddComponent<GameManager>();
@@ -449,16 +443,23 @@ static partial class Scenes
 static partial class Scenes
 {
 	// RunnerWorkbench: the level editor over a track from the runner prefab; Prototype: the same with PrototypeManager's menus
+	static void Audio()
+	{
+		var audio = Root("AudioManager");
+		var am = audio.gameObject.AddComponent<AudioManager>();
+		B.Set(am, "sfxSource", B.Obj("SFXSource", audio).AddComponent<AudioSource>());
+		B.Set(am, "UIsfxSource", B.Obj("UISFXSource", audio).AddComponent<AudioSource>());
+		var music = B.Obj("MusicSource", audio).AddComponent<AudioSource>();
+		music.loop = true;
+		B.Set(am, "musicSource", music);
+	}
+
 	static void Workbench(bool prototype)
 	{
 		Begin();
 		Root("EventManager").gameObject.AddComponent<EventManager>();
 		MainCamera("RunnerCameraShake");
-		var audio = Root("AudioManager");
-		var am = audio.gameObject.AddComponent<AudioManager>();
-		B.Set(am, "sfxSource", B.Obj("SFXSource", audio).AddComponent<AudioSource>());
-		B.Set(am, "UIsfxSource", B.Obj("UISFXSource", audio).AddComponent<AudioSource>());
-		B.Set(am, "musicSource", B.Obj("MusicSource", audio).AddComponent<AudioSource>());
+		Audio();
 		var track = Prefabs.Runner(Root("Runner"));
 		var level = Root("Level");
 		var tiles = B.Obj("LevelTiles", level);

@@ -57,11 +57,6 @@ namespace UnityEngine
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in req.types)
                     if (t != null && !t.IsAbstract && GetComponentIn(t) == null) AddComponent(t);
-            if (typeof(Transform).IsAssignableFrom(componentType))
-            {
-                if (!componentType.IsInstanceOfType(transform)) transform.ReplaceWith((Transform)AddRaw(componentType));
-                return transform;
-            }
             var c = AddRaw(componentType);
             if (activeInHierarchy) Engine.Wake(c);
             return c;

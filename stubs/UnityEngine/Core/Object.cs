@@ -26,14 +26,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject srcGo = original is GameObject g ? g : (original as Component)?.gameObject;
-            if (srcGo == null)
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                Cloner.CopyFields(original, copy, new Dictionary<Object, Object>());
-                copy.name = original.name + "(Clone)";
-                return (T)copy;
-            }
+            GameObject srcGo = original is GameObject g ? g : ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             var pairs = new List<(Component, Component)>();
             GameObject root = Cloner.CloneTree(srcGo, map, pairs);

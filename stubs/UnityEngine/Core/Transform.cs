@@ -84,20 +84,6 @@ namespace UnityEngine
                 r.anchorMax = s.anchorMax;
             }
         }
-
-        internal void ReplaceWith(Transform t)
-        {
-            t.CopyFrom(this);
-            t.Attach(_parent);
-            if (_parent != null) { _parent.children.Remove(t); _parent.children[_parent.children.IndexOf(this)] = t; }
-            foreach (var c in children) { c._parent = t; t.children.Add(c); }
-            children.Clear();
-            _parent = null;
-            gameObject.components.Remove(t);
-            gameObject.components[gameObject.components.IndexOf(this)] = t;
-            gameObject.transform = t;
-            destroyed = true;
-        }
     }
 
     public class RectTransform : Transform

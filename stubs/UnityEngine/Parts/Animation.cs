@@ -16,7 +16,6 @@ namespace UnityEngine
 		[SerializeField] private AnimationClip _entry;
 		[SerializeField] private List<string> _triggers = new List<string>();
 		[SerializeField] private List<AnimationClip> _triggerClips = new List<AnimationClip>();
-		[NonSerialized] private readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
 		private AnimationClip _current;
 		private float _clipTime;
 
@@ -55,7 +54,7 @@ namespace UnityEngine
 			if (i >= 0) PlayClip(_triggerClips[i]);
 		}
 
-		public void SetBool(string name, bool value) => _bools[name] = value;
+		public void SetBool(string name, bool value) { }
 
 		private static void Tick()
 		{
@@ -86,7 +85,6 @@ namespace UnityEngine
 		[SerializeField] private Keyframe[] m_Keys;
 		public AnimationCurve() : this(new Keyframe[0]) { }
 		public AnimationCurve(params Keyframe[] keys) { m_Keys = keys ?? new Keyframe[0]; }
-		public Keyframe[] keys { get => (Keyframe[])m_Keys.Clone(); set => m_Keys = value ?? new Keyframe[0]; }
 
 		public float Evaluate(float time)
 		{

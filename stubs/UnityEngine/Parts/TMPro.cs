@@ -8,8 +8,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-	public class TMP_FontAsset : UnityEngine.Object { }
-
 	public abstract class TMP_Text : MaskableGraphic
 	{
 		private static readonly Regex s_Tags = new Regex("<[^>]*>");
@@ -50,7 +48,7 @@ namespace TMPro
 		[SerializeField] private int m_Value;
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+		public List<OptionData> options { get => m_Options; set => m_Options = value; }
 		public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public int value { get => m_Value; set => Set(value, true); }
 		public void SetValueWithoutNotify(int input) => Set(input, false);
@@ -60,13 +58,12 @@ namespace TMPro
 			int v = Mathf.Clamp(input, 0, Math.Max(0, m_Options.Count - 1));
 			if (m_Value == v) return;
 			m_Value = v;
-			RefreshShownValue();
 			if (notify) m_OnValueChanged.Invoke(v);
 		}
 
-		public void AddOptions(List<OptionData> list) { m_Options.AddRange(list); RefreshShownValue(); }
-		public void AddOptions(List<string> list) { foreach (var s in list) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-		public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+		public void AddOptions(List<OptionData> list) => m_Options.AddRange(list);
+		public void AddOptions(List<string> list) { foreach (var s in list) m_Options.Add(new OptionData(s)); }
+		public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
 		public void RefreshShownValue() { }
 	}
 

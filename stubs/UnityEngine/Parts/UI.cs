@@ -88,23 +88,16 @@ namespace UnityEngine.UI
 	public class Slider : Selectable
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		[SerializeField] private float m_MinValue;
-		[SerializeField] private float m_MaxValue = 1f;
-		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] private float m_Value;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public float value { get => m_Value; set => Set(value, true); }
 		public void SetValueWithoutNotify(float input) => Set(input, false);
 
 		private void Set(float input, bool notify)
 		{
-			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			if (m_WholeNumbers) v = MathF.Round(v);
+			float v = Mathf.Clamp01(input);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (notify) m_OnValueChanged.Invoke(v);

@@ -448,12 +448,17 @@ public partial class DialogView : MonoBehaviour {
 		Addressables.Release(ArcadeScreenAsynchOperationHandle);
 	}
 
-	private void ShowArcadeScreenChoices() {
-		if (ArcadeScreenAsynchOperationHandle.IsValid()) {
+	//load a bespoke choice screen once, however often the choices are shown
+	private void LoadScreen(ref AsyncOperationHandle<GameObject> handle, string screenName, System.Action<AsyncOperationHandle<GameObject>> onLoaded) {
+		if (handle.IsValid()) {
 			return;
 		}
-		ArcadeScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/ArcadeScreen");
-		ArcadeScreenAsynchOperationHandle.Completed += ArcadeScreenLoaded;
+		handle = Addressables.LoadAssetAsync<GameObject>("Screens/" + screenName);
+		handle.Completed += onLoaded;
+	}
+
+	private void ShowArcadeScreenChoices() {
+		LoadScreen(ref ArcadeScreenAsynchOperationHandle, "ArcadeScreen", ArcadeScreenLoaded);
 	}
 
 	private void ArcadeScreenLoaded(AsyncOperationHandle<GameObject> obj) {
@@ -487,11 +492,7 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowNameEntryScreen() {
-		if (NameInputScreenAsynchOperationHandle.IsValid()) {
-			return;
-		}
-		NameInputScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/NameEntryScreen");
-		NameInputScreenAsynchOperationHandle.Completed += NameEntryScreen;
+		LoadScreen(ref NameInputScreenAsynchOperationHandle, "NameEntryScreen", NameEntryScreen);
 	}
 
 	private void NameEntryScreen(AsyncOperationHandle<GameObject> obj) {
@@ -535,11 +536,7 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowWhoDunnitScreenChoices() {
-		if (WhoDunnitScreenAsynchOperationHandle.IsValid()) {
-			return;
-		}
-		WhoDunnitScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/WhoDunnitScreen");
-		WhoDunnitScreenAsynchOperationHandle.Completed += WhoDunnitScreenLoaded;
+		LoadScreen(ref WhoDunnitScreenAsynchOperationHandle, "WhoDunnitScreen", WhoDunnitScreenLoaded);
 	}
 
 	//load whodunnit screen choices
@@ -595,11 +592,7 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowLibraryMapScreenChoices() {
-		if (LibraryMapScreenAsynchOperationHandle.IsValid()) {
-			return;
-		}
-		LibraryMapScreenAsynchOperationHandle = Addressables.LoadAssetAsync<GameObject>("Screens/LibraryMapScreen");
-		LibraryMapScreenAsynchOperationHandle.Completed += LibraryMapScreenLoaded;
+		LoadScreen(ref LibraryMapScreenAsynchOperationHandle, "LibraryMapScreen", LibraryMapScreenLoaded);
 	}
 
 	//load library map screen choices
