@@ -97,7 +97,7 @@ public static class HostProgram
 		}
 	}
 
-	static GameObject Find(string spec, bool activeOnly)
+	public static GameObject Find(string spec, bool activeOnly)
 	{
 		int hash = spec.LastIndexOf("/#");
 		if (hash > 0 && int.TryParse(spec.Substring(hash + 2), out int child))

@@ -70,18 +70,7 @@ public abstract class Play : IDisposable
 	protected void NotSaw(string text) => Assert.False(Since.Contains(text), "printed \"" + text + "\":\n" + Tail);
 
 	// an active object by name or path suffix, as the host's click finds it
-	protected static GameObject Obj(string spec)
-	{
-		GameObject Walk(Transform t, string path)
-		{
-			if (!t.gameObject.activeSelf) return null;
-			if (path == spec || path.EndsWith("/" + spec)) return t.gameObject;
-			for (int i = 0; i < t.childCount; i++)
-				if (Walk(t.GetChild(i), path + "/" + t.GetChild(i).name) is GameObject g) return g;
-			return null;
-		}
-		return Host.Roots().Select(r => Walk(r.transform, r.name)).FirstOrDefault(g => g != null);
-	}
+	protected static GameObject Obj(string spec) => HostProgram.Find(spec, true);
 
 	protected static string Text(string spec) => Obj(spec).GetComponent<TMP_Text>().text;
 
