@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
