@@ -79,6 +79,22 @@ public class StoryTests : Play
 		Assert.Null(Obj("DialogView"));
 	}
 
+	[Fact]
+	public void EachStoryCommandGoesOnAtOnceOrWaitsAsListed()
+	{
+		NewGame();
+		Free();
+		foreach (var call in new[] { "SetTrainChaseStartEnd(0.1, 0.9)", "UnloadFinalPushMinigame", "HighlightInventoryButton", "ScreenShake(0.4, 0.5)",
+			"HideImage(closeup)", "ToggleSepiaFilter(false)", "PlayAddressableMusic(notte, 1)", "PlayMusicAfterDelay(salone, 1)", "PlayAddressableSFX(oggetto)",
+			"StopMusic(1)", "TestLog(prova)", "PrepareForTooManyChoices", "UnloadTooManyChoices" })
+			Assert.True(InkParser.ParseAsFunction(">>>>" + call), call);
+		foreach (var call in new[] { "DoEstablishingShot(Prova)", "ShowImage(closeup, foto_vittima)", "FadeToTempBG(StageImages/binari_notte, white)",
+			"FadeToBlack(0.1)", "FadeFromBlack(0.1)", "FadeToWhite(0.1)", "FadeFromWhite(0.1)", "InitFinalPushMinigame(7)", "KickflipTrain",
+			"StartFinalPushMinigame(7, Titoli)", "StartFinalPushMinigameWithDelay(7, Titoli, 1)", "DoInventoryTutorial", "StartMinigame(5, DreamGear_Esito)",
+			"EndConversation", "MoveToScreen(Credits)" })
+			Assert.False(InkParser.ParseAsFunction(">>>>" + call), call);
+	}
+
 	// the Inventario knot: its tutorial waits for the inventory to be opened and closed
 	void ThroughInventory()
 	{
