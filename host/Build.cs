@@ -5,6 +5,7 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static class B
@@ -105,6 +106,15 @@ static class B
 		else if (arg != null) call.stringArgument = Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture);
 		if (e is UnityEvent ev) Host.AddPersistentListener(ev, call.Invoke);
 		else if (e is UnityEvent<int> ei) Host.AddPersistentListener(ei, call.Invoke);
+		else if (e is UnityEvent<BaseEventData> ed) Host.AddPersistentListener(ed, call.Invoke);
+	}
+
+	// a full-screen screen: its backdrop image stops the pointer for all drawn under it
+	public static GameObject Screen(string name, Transform parent)
+	{
+		var go = Go(name, parent, 1920, 1080);
+		go.AddComponent<Image>();
+		return go;
 	}
 
 	public static SimpleSpriteAnimator Anim(string name, Transform parent, bool rect, params string[] clips)
@@ -150,4 +160,5 @@ public class InspectorCall : MonoBehaviour
 	}
 
 	public void Invoke(int _) => Invoke();
+	public void Invoke(BaseEventData _) => Invoke();
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.U2D;
 using UnityEngine.UI;
 
@@ -17,7 +18,7 @@ static partial class Prefabs
 	public static readonly string[] Portraits = { "conductor", "arm", "contessa", "train" };
 	public static readonly string[] Expressions = { "default", "happy", "sad", "angry", "surprised" };
 	public static readonly string[] StageImages = { "foto_vittima", "vignetta_1", "vignetta_2", "fumetto_1", "fumetto_2", "lavagna_indizi", "binari_notte" };
-	public static readonly string[] Music = { "notte", "salone", "inseguimento", "titoli" };
+	public static readonly string[] Music = { "notte", "salone", "inseguimento", "titoli", "dreamgear" };
 	public static readonly string[] Sfx = { "oggetto", "fischio" };
 
 	// templates live under an inactive holder, so they never wake; only their clones do
@@ -74,7 +75,7 @@ static partial class Prefabs
 
 	static GameObject Screen(string name)
 	{
-		var go = B.Go(name, holder, 1920, 1080);
+		var go = B.Screen(name, holder);
 		go.AddComponent<CanvasGroup>();
 		return go;
 	}
@@ -144,11 +145,17 @@ static partial class Prefabs
 		var list = B.Go(name + "Items", go.transform);
 		Transform arrow = null;
 		if (s is ArcadeScreen) B.Set(s, "arrowAnchor", arrow = B.Img("Arrow", go.transform, "arcade_arrow").transform);
-		foreach (var i in items)
+		for (int k = 0; k < items.Length; k++)
 		{
-			var b = B.Btn(i, list.transform, null, null);
-			b.GetComponent<Image>().sprite = B.Spr(name.Replace("Screen", "").ToLower() + "_" + i.ToLower());
-			if (arrow != null) B.Wire(b.onClick, b.gameObject, s, "OnLineItemHover", b.transform);
+			var b = B.Btn(items[k], list.transform, null, null);
+			((RectTransform)b.transform).anchoredPosition = new Vector2(-400 + 400 * k, -200);
+			b.GetComponent<Image>().sprite = B.Spr(name.Replace("Screen", "").ToLower() + "_" + items[k].ToLower());
+			if (arrow != null)
+			{
+				var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+				b.gameObject.AddComponent<EventTrigger>().triggers.Add(enter);
+				B.Wire(enter.callback, b.gameObject, s, "OnLineItemHover", b.transform);
+			}
 			B.Wire(b.onClick, b.gameObject, s, "OnLineItemClicked", b.transform);
 		}
 		return go;

@@ -1,6 +1,6 @@
 // The host: plays Unity's part for the game's scripts. Commands, one a line, echoed as "> line":
 //   wait [seconds]  (default 1; 60 frames a second)   press KEY | hold KEY | release KEY  (KeyCode names, or "mouse")
-//   click NAME      (NAME or a/b/path; "[n]" picks the n-th match, "path/#n" the n-th child)   hover NAME   set NAME VALUE   screen   scene NAME   quit
+//   click NAME      (NAME or a/b/path; "[n]" picks the n-th match, "path/#n" the n-th child; refused under a full-screen screen)   hover NAME   set NAME VALUE   screen   scene NAME   quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -121,9 +122,37 @@ public static class HostProgram
 		return index < matches.Count ? matches[index] : null;
 	}
 
+	// each object a full-screen screen drawn after it on its canvas covers, with the topmost such screen: the pointer stops there
+	static Dictionary<GameObject, GameObject> Covered()
+	{
+		var covered = new Dictionary<GameObject, GameObject>();
+		var top = new Dictionary<Canvas, GameObject>();
+		foreach (var (go, _) in All(true).Reverse())
+		{
+			var canvas = go.GetComponentInParent<Canvas>();
+			if (canvas == null) continue;
+			if (top.TryGetValue(canvas, out var screen)) covered[go] = screen;
+			else if (BlocksScreen(go)) top[canvas] = go;
+		}
+		return covered;
+	}
+
+	static bool BlocksScreen(GameObject go)
+	{
+		if (!(go.transform is RectTransform rt) || rt.sizeDelta.x < 1920 || rt.sizeDelta.y < 1080 || !(go.GetComponent<Image>() is Image i) || !i.enabled) return false;
+		for (var t = go.transform; t != null; t = t.parent)
+			if (t.GetComponent<CanvasGroup>() is CanvasGroup g && g.enabled && !g.blocksRaycasts) return false;
+		return true;
+	}
+
 	static GameObject FindOrSay(string spec)
 	{
 		var go = Find(spec, true);
+		if (go != null && Covered().TryGetValue(go, out var screen))
+		{
+			Console.WriteLine("Refused: " + spec + " is covered by " + screen.name);
+			return null;
+		}
 		if (go != null) return go;
 		Console.WriteLine(Find(spec, false) != null ? "Refused: " + spec + " is hidden" : "Not found: " + spec);
 		return null;
@@ -137,7 +166,7 @@ public static class HostProgram
 		if (sel != null && !sel.IsInteractable()) { Console.WriteLine("Refused: " + spec + " is not interactable"); return; }
 		if (go.GetComponent<Button>() is Button b) b.onClick.Invoke();
 		else if (go.GetComponent<Toggle>() is Toggle t) t.isOn = !t.isOn;
-		else go.SendMessage("OnMouseDown");
+		else go.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
 		Host.Frame();
 	}
 
@@ -148,9 +177,10 @@ public static class HostProgram
 	{
 		var go = FindOrSay(spec);
 		if (go == null) return;
-		if (hovered != null) hovered.SendMessage("OnMouseExit");
+		if (hovered != null) hovered.SendMessage("OnMouseExit", SendMessageOptions.DontRequireReceiver);
 		hovered = go;
-		go.SendMessage("OnMouseEnter");
+		go.SendMessage("OnMouseEnter", SendMessageOptions.DontRequireReceiver);
+		foreach (var t in go.GetComponents<EventTrigger>()) t.OnPointerEnter(null);
 		Host.Frame();
 	}
 
@@ -174,13 +204,14 @@ public static class HostProgram
 	{
 		var sb = new StringBuilder();
 		sb.AppendLine("[" + SceneManager.GetActiveScene().name + "]");
-		foreach (var r in Host.Roots()) if (r.activeSelf) Tree(sb, r.transform, 0);
+		var covered = Covered();
+		foreach (var r in Host.Roots()) if (r.activeSelf) Tree(sb, r.transform, 0, covered);
 		return sb.ToString();
 	}
 
 	static string F(float v) => v.ToString("0.##", CultureInfo.InvariantCulture);
 
-	static void Tree(StringBuilder sb, Transform t, int depth)
+	static void Tree(StringBuilder sb, Transform t, int depth, Dictionary<GameObject, GameObject> covered)
 	{
 		var go = t.gameObject;
 		var sb2 = new StringBuilder(new string(' ', depth * 2) + go.name);
@@ -208,6 +239,7 @@ public static class HostProgram
 				case Button x: sb2.Append(x.IsInteractable() ? " [button]" : " [button, disabled]"); break;
 			}
 		}
+		if (go.GetComponent<Selectable>() != null && covered.TryGetValue(go, out var screen)) sb2.Append(" (covered by " + screen.name + ")");
 		if (t.childCount == 1 && t.GetChild(0).childCount == 0 && t.GetChild(0).gameObject.activeSelf && t.GetChild(0).GetComponent<TMP_Text>() is TMP_Text label && t.GetChild(0).GetComponents<Component>().Length <= 3)
 		{
 			sb.AppendLine(sb2.ToString() + " \"" + label.text.Replace("\n", "\\n") + "\"");
@@ -227,7 +259,7 @@ public static class HostProgram
 				if (shown.Add(ch.name)) sb.AppendLine(new string(' ', depth * 2 + 2) + ch.name + " x" + groups[ch.name]);
 				continue;
 			}
-			Tree(sb, ch, depth + 1);
+			Tree(sb, ch, depth + 1, covered);
 		}
 	}
 }

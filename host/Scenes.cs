@@ -74,12 +74,13 @@ static partial class Scenes
 		Host.AddPersistentListener(invButton.onClick, Inventory(canvasT).OnClickInventoryButton);
 		var settings = Settings(canvasT);
 		Pause(canvasT, settings);
+		settings.transform.SetAsLastSibling(); // drawn over the pause menu that opens it
 		Saves(canvasT);
-		var oss = B.Go("OSSCopyrightScreen", canvasT);
+		var oss = B.Screen("OSSCopyrightScreen", canvasT);
 		var ossC = oss.AddComponent<OSSCopyrightScreen>();
 		B.Text("Licenses", oss.transform, "Licenze open source: ink (MIT), inkjs (MIT), DOTween, TextMeshPro.");
 		B.Btn("CloseOSS", oss.transform, ossC.Close, "Chiudi");
-		var loading = B.Go("LoadingScreen", canvasT);
+		var loading = B.Screen("LoadingScreen", canvasT);
 		loading.AddComponent<LoadingScreen>();
 		B.Text("LoadingText", loading.transform, "Caricamento...");
 		DreamGear(canvasT, cam);
@@ -232,7 +233,7 @@ static partial class Scenes
 
 	static void Map(Transform canvas)
 	{
-		var go = B.Go("MapScreen", canvas);
+		var go = B.Screen("MapScreen", canvas);
 		var ms = go.AddComponent<MapScreen>();
 		foreach (var e in new[] { "Lounge", "Final_Push" })
 		{
@@ -244,7 +245,7 @@ static partial class Scenes
 
 	static InventoryScreen Inventory(Transform canvas)
 	{
-		var go = B.Go("InventoryScreen", canvas);
+		var go = B.Screen("InventoryScreen", canvas);
 		var s = go.AddComponent<InventoryScreen>();
 		B.Set(s, "nameText", B.Text("ItemName", go.transform));
 		B.Set(s, "descriptionText", B.Text("ItemDescription", go.transform));
@@ -273,7 +274,7 @@ static partial class Scenes
 
 	static SettingsScreen Settings(Transform canvas)
 	{
-		var go = B.Go("SettingsScreen", canvas);
+		var go = B.Screen("SettingsScreen", canvas);
 		var s = go.AddComponent<SettingsScreen>();
 		var tabs = new List<SettingsScreen.TabNavigationData>();
 		var contents = new Dictionary<SettingsScreen.NavigationTabType, Transform>();
@@ -336,7 +337,7 @@ static partial class Scenes
 
 	static void Pause(Transform canvas, SettingsScreen settings)
 	{
-		var go = B.Go("PauseScreen", canvas);
+		var go = B.Screen("PauseScreen", canvas);
 		var p = go.AddComponent<PauseScreen>();
 		B.Set(p, "_canvasGroup", go.AddComponent<CanvasGroup>());
 		B.Btn("Resume", go.transform, p.Close, "Riprendi");
@@ -371,7 +372,7 @@ static partial class Scenes
 
 	static void Saves(Transform canvas)
 	{
-		var go = B.Go("SaveDataManager", canvas);
+		var go = B.Screen("SaveDataManager", canvas);
 		var s = go.AddComponent<SaveDataManager>();
 		B.Set(s, "titleText", B.Text("SaveTitle", go.transform));
 		B.Set(s, "descriptionText", B.Text("SaveDescription", go.transform));

@@ -16,6 +16,9 @@ public class MenuTests : Play
 		Do("click SkipIntro");
 		NotSaw(": SkipIntro");
 		Assert.Contains("♪title playing", Shown);
+		Do("click PanLeft", "click MapButton");
+		Saw("Refused: PanLeft is covered by TitleScreen(Clone)");
+		Saw("Refused: MapButton is covered by TitleScreen(Clone)");
 	}
 
 	[Fact] // job 2
@@ -54,6 +57,8 @@ public class MenuTests : Play
 		Do("press Escape", "wait 0.2");
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(AudioListener.pause);
+		Do("click MapButton");
+		Saw("Refused: MapButton is covered by PauseScreen");
 		Do("click PauseScreen/Settings", "press Escape", "wait 0.5");
 		Assert.Equal(0f, Time.timeScale);
 		Do("click CloseSettings", "press Escape", "wait 0.5");

@@ -176,14 +176,20 @@ public class StoryTests : Play
 	}
 
 	[Fact] // job 6
-	public void ArcadeWhoDunnitAndLibraryScreensTakeAClickAsTheChoice()
+	public void ArcadeWhoDunnitAndLibraryScreensTakeAClickAsTheChoiceAndTheArcadeArrowFollowsTheHover()
 	{
 		NewGame();
 		Free();
 		Knot("Schermate");
 		Next();
 		Wait(1);
+		var arrow = Obj("ArcadeScreen(Clone)/Arrow").transform;
+		var corsa = Obj("CorsaSpaziale").transform.position;
+		Do("hover CorsaSpaziale");
+		Assert.Equal(corsa, arrow.position);
+		var hovered = arrow.localPosition;
 		Do("click Tetramino", "wait 1");
+		Assert.Equal(hovered, arrow.localPosition);
 		Reached("Il record è suo.");
 		Assert.Null(Obj("ArcadeScreen(Clone)"));
 		Next();

@@ -19,6 +19,7 @@ public class UiTests : Play
 		Do("hover Contessa");
 		Assert.Equal(1f, contessa.GetComponent<Image>().material.GetFloat("_GlowScale"));
 		Do("hover Poster");
+		NotSaw("has no receiver");
 		Assert.Equal(0f, contessa.GetComponent<Image>().material.GetFloat("_GlowScale"));
 		Do("click Poster");
 		Assert.Equal("poster_1", Obj("Poster").GetComponent<Image>().sprite.name);

@@ -7,6 +7,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -105,7 +107,7 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName)
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!activeInHierarchy) return;
             bool received = false;
@@ -116,7 +118,7 @@ namespace UnityEngine
                 received = true;
                 mb.Call(m);
             }
-            if (!received) Debug.LogError($"SendMessage {methodName} has no receiver!");
+            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
     }
 

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.UI (Graphic, Image, Button, Toggle, Slider, layout groups), Canvas, CanvasGroup and EventSystems.
+// Stand-in for UnityEngine.UI (Graphic, Image, Button, Toggle, Slider, layout groups), Canvas, CanvasGroup and EventSystems (EventSystem, EventTrigger).
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -112,4 +113,23 @@ namespace UnityEngine.UI
 namespace UnityEngine.EventSystems
 {
 	public class EventSystem : MonoBehaviour { }
+
+	public class BaseEventData { }
+	public class PointerEventData : BaseEventData { }
+	public enum EventTriggerType { PointerEnter = 0 }
+
+	// runs its entries' callbacks when the pointer enters it (the host's hover)
+	public class EventTrigger : MonoBehaviour
+	{
+		[Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+		[Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
+
+		[SerializeField] private List<Entry> m_Delegates = new List<Entry>();
+		public List<Entry> triggers { get => m_Delegates; set => m_Delegates = value; }
+
+		public virtual void OnPointerEnter(PointerEventData eventData)
+		{
+			foreach (var e in m_Delegates) if (e.eventID == EventTriggerType.PointerEnter) e.callback.Invoke(eventData);
+		}
+	}
 }
