@@ -148,13 +148,9 @@ public static class HostProgram
 	static GameObject FindOrSay(string spec)
 	{
 		var go = Find(spec, true);
-		if (go != null && Covered().TryGetValue(go, out var screen))
-		{
-			Console.WriteLine("Refused: " + spec + " is covered by " + screen.name);
-			return null;
-		}
-		if (go != null) return go;
-		Console.WriteLine(Find(spec, false) != null ? "Refused: " + spec + " is hidden" : "Not found: " + spec);
+		if (go == null) Console.WriteLine(Find(spec, false) != null ? "Refused: " + spec + " is hidden" : "Not found: " + spec);
+		else if (Covered().TryGetValue(go, out var screen)) Console.WriteLine("Refused: " + spec + " is covered by " + screen.name);
+		else return go;
 		return null;
 	}
 

@@ -432,7 +432,7 @@ static partial class Scenes
 		B.Set(rgm, "animator", anim);
 		B.Set(rgm, "levelIDText", B.Text("LevelID", go.transform));
 		B.Set(rgm, "playerName", B.Text("DreamGearPlayer", go.transform));
-		rgm.minigameMusic = B.Sfx("dreamgear", 90f);
+		rgm.minigameMusic = B.Sfx("dreamgear", 120f);
 		rgm.minigameMusicAddress = "dreamgear";
 		rgm.dreamGearStartSfx = B.Sfx("dreamgear_start");
 		B.Btn("Retry", go.transform, rgm.RestartLevel, "Riprova");

@@ -125,7 +125,7 @@ namespace UnityEngine.EventSystems
 		[Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
 
 		[SerializeField] private List<Entry> m_Delegates = new List<Entry>();
-		public List<Entry> triggers { get => m_Delegates; set => m_Delegates = value; }
+		public List<Entry> triggers => m_Delegates;
 
 		public virtual void OnPointerEnter(PointerEventData eventData)
 		{
