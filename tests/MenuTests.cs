@@ -84,6 +84,8 @@ public class MenuTests : Play
 		Title();
 		Do("click TitleScreen(Clone)/Settings", "click TabGraphicsAudio", "set Resolution 0", "set MusicVolume 0.5", "set FullscreenMode false");
 		Assert.Equal(1280, Screen.width);
+		Do("scene Main", "wait 0.5");
+		Assert.Equal(1280, Screen.width);
 		Title();
 		Assert.Equal(0.5f, AudioManager.Instance.musicVolume);
 		Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);

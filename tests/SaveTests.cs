@@ -1,4 +1,6 @@
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +24,27 @@ public class SaveTests : Play
 		Saw("Dialog: Capotreno, chi ha trovato il corpo?");
 		Assert.Contains(StageManager.Instance.GetState().StageCharacters, c => c.Name == "barry");
 		Assert.Contains("♪notte playing", Shown);
+	}
+
+	[System.Serializable]
+	public class NotASave : IDeserializationCallback
+	{
+		public static bool Read;
+		public void OnDeserialization(object sender) => Read = true;
+	}
+
+	[Fact]
+	public void ASaveFileOfAnotherTypeIsNotReadAndItsSlotsAreEmpty()
+	{
+		Title();
+		Directory.CreateDirectory(Application.persistentDataPath);
+		using (var file = File.Create(Path.Combine(Application.persistentDataPath, "SaveData.data")))
+			new BinaryFormatter().Serialize(file, new NotASave());
+		Do("click TitleScreen(Clone)/LoadGame");
+		Assert.False(NotASave.Read);
+		Mark();
+		Do("click Slot(Clone)");
+		Saw("Refused: Slot(Clone) is not interactable");
 	}
 
 	[Fact]

@@ -23,6 +23,11 @@ public class HoverEffect : MonoBehaviour
 		_image.alphaHitTestMinimumThreshold = alphaMinimumForHover;
 	}
 
+	private void OnDestroy()
+	{
+		Destroy(_material);
+	}
+
 	public void OnMouseEnter()
 	{
 		if (_material != null && _listenerActive)

@@ -36,6 +36,7 @@ public partial class GameManager : MonoBehaviour
       private static GameManager _instance;
 
       [SerializeField] private Transform asyncScreensRoot;
+      private AsyncOperationHandle<GameObject> activeScreenHandle;
 
       public EnvironmentView currentEnvironment;
 
@@ -165,6 +166,7 @@ public partial class GameManager : MonoBehaviour
                               UnloadActiveScreen();
                               
                               Instantiate(obj.Result, asyncScreensRoot);  
+                              activeScreenHandle = obj;
                               isStoryProgressionPaused = true;
                               
                               EndConversation();
@@ -189,7 +191,7 @@ public partial class GameManager : MonoBehaviour
       {
             if (asyncScreensRoot.childCount > 0)
             {
-                  Addressables.ReleaseInstance(asyncScreensRoot.GetChild(0).gameObject);             
+                  Addressables.Release(activeScreenHandle);
                   Destroy(asyncScreensRoot.GetChild(0).gameObject);
 
                   isStoryProgressionPaused = false;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using UnityEngine;
 
 [System.Serializable]
@@ -17,4 +18,28 @@ public class SaveData
       public GameManager.GameState GameState;
       public DialogView.DialogState DialogState;
       public string AudioState;
+}
+
+// Only the save's own types may be read back from a save file.
+public class SaveDataBinder : SerializationBinder
+{
+      private static readonly Type[] saveTypes =
+      {
+            typeof(SaveDataList), typeof(List<SaveData>), typeof(SaveData), typeof(SaveData[]),
+            typeof(StageManager.State), typeof(StageCharacter.State), typeof(StageCharacter.State[]),
+            typeof(GameManager.GameState), typeof(GameManager.ScreenShakeData), typeof(DialogView.DialogState)
+      };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+            foreach (Type type in saveTypes)
+            {
+                  if (type.FullName == typeName)
+                  {
+                        return type;
+                  }
+            }
+
+            throw new SerializationException("Not a save type: " + typeName);
+      }
 }

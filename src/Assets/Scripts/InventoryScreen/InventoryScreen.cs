@@ -40,16 +40,12 @@ public class InventoryScreen : MonoBehaviour
 	private void Awake()
 	{
 		_instance = this;
+		EventManager.StartListening("QuitToTitle", ResetState);
 	}
 
 	void Start()
 	{
 		gameObject.SetActive(false);
-	}
-
-	private void OnEnable()
-	{
-		EventManager.StartListening("QuitToTitle", ResetState);
 	}
 
 	private void OnDestroy()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -30,7 +31,7 @@ public class SaveDataManager : MonoBehaviour
             _instance = this;
         }
         
-        converter = new BinaryFormatter();
+        converter = new BinaryFormatter { Binder = new SaveDataBinder() };
     }
     
     private void Start() 
@@ -123,7 +124,6 @@ public class SaveDataManager : MonoBehaviour
             if (!string.IsNullOrEmpty(files[i].StoryState))
             {
                 loadAction = () => {
-                    EventManager.TriggerEvent("LoadedSaveState", null);
                     LoadFile(files[index]);
                 };
             }
@@ -192,8 +192,19 @@ public class SaveDataManager : MonoBehaviour
         }
 
         dataStream = new FileStream(path, FileMode.Open);
-        SaveDataList data = converter.Deserialize(dataStream) as SaveDataList;
-        dataStream.Close();
+        SaveDataList data = null;
+        try
+        {
+            data = converter.Deserialize(dataStream) as SaveDataList;
+        }
+        catch (SerializationException e)
+        {
+            Debug.LogError("Could not read the save file: " + e.Message);
+        }
+        finally
+        {
+            dataStream.Close();
+        }
         
         Debug.Log(path);
 

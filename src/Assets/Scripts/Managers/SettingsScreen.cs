@@ -67,7 +67,7 @@ public class SettingsScreen : MonoBehaviour
         string savedName = PlayerPrefs.GetString("MonitorDisplayName");
         currentDisplayName = Screen.mainWindowDisplayInfo.name;
         
-        if (savedName != null && currentDisplayName != savedName) 
+        if (!string.IsNullOrEmpty(savedName) && currentDisplayName != savedName) 
         {
             Screen.SetResolution(1920, 1080, fullScreenMode);
         }

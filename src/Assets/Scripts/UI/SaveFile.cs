@@ -109,6 +109,7 @@ public partial class SaveFileView : MonoBehaviour
             if (!string.IsNullOrEmpty(data.SaveTime))
             {
                 _dateTime.text = data.SaveTime;
+                _dateTime.gameObject.SetActive(true);
             }
             else
             {

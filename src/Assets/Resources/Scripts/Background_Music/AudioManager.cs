@@ -22,6 +22,7 @@ public class AudioManager : MonoBehaviour
     public float sfxVolume = 1f;
 
     private string musicAssetKey;
+    private AsyncOperationHandle<AudioClip> musicHandle;
     private int clipTrackedFrame = -1;
 
     private List<AudioClip> clipsPlayedThisFrame;
@@ -228,6 +229,9 @@ public class AudioManager : MonoBehaviour
             case  AsyncOperationStatus.Succeeded:
                 if (obj.Result != null)
                 {
+                    if (musicHandle.IsValid())
+                        Addressables.Release(musicHandle);
+                    musicHandle = obj;
                     PlayMusic(obj.Result, fadeInDuration);
                 }
                 break;
