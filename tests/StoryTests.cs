@@ -228,6 +228,10 @@ public class StoryTests : Play
 		Reached("Sui binari corre la notte");
 		Wait(1);
 		Assert.Equal(333f, Obj("Curtains/CurtainLeft").GetComponent<RectTransform>().anchoredPosition.x);
+		Do("press Escape", "wait 0.2", "click PauseScreen/Save", "click Slot(Clone)");
+		Title();
+		Do("click TitleScreen(Clone)/LoadGame", "click Slot(Clone)", "wait 1");
+		Assert.Equal(1f, Obj("Curtains").GetComponent<CanvasGroup>().alpha);
 		Next();
 		Reached("Vent'anni fa", 10);
 		Assert.NotNull(Obj("OverlaySepia"));
@@ -238,6 +242,31 @@ public class StoryTests : Play
 		Next();
 		Next();
 		Reached("Parlami quando sei pronto, Mario.");
+	}
+
+	[Fact]
+	public void ImagesThatFailToLoadAreLoggedAndTheStoryGoesOn()
+	{
+		NewGame();
+		Free();
+		Knot("Dialogo");
+		Assert.False(InkParser.ParseAsFunction(">>>>ShowImage(closeup, mancante)"));
+		Reached("Mia moglie, alle sei.");
+		Saw("Error: Asset load unsuccessful: StageImages/mancante");
+		Assert.False(InkParser.ParseAsFunction(">>>>ShowImage(comic, mancante)"));
+		Reached("Ho urlato così forte");
+	}
+
+	[Fact]
+	public void ANewGameStartsAfterQuittingWhileBespokeScreensArePreparedButNotShown()
+	{
+		NewGame();
+		Free();
+		Knot("Dialogo");
+		foreach (var call in new[] { "PrepareForArcadeScreenChoices", "PrepareForWhoDunnitScreenChoices", "PrepareForNameEntry" })
+			InkParser.ParseAsFunction(">>>>" + call);
+		Do("press Escape", "wait 0.2", "click QuitToTitle", "wait 1", "click NewGame", "wait 1");
+		Assert.NotNull(Obj("NameEntryScreen(Clone)/Submit"));
 	}
 
 	[Fact] // job 9

@@ -14,6 +14,7 @@ public partial class EnvironmentView : MonoBehaviour
 {
 	//Host environment key we're tracking
 	private string environmentKey = "";
+	private AsyncOperationHandle<GameObject> environmentHandle;
 
 	//Components, instances, prefabs
 	[Header("Groups")]
@@ -93,6 +94,7 @@ public partial class EnvironmentView : MonoBehaviour
 		//releases memory / destroys old environment, then spawns new environment
 		UnloadCurrentEnvironment();
 		GameObject newEnv = Instantiate(handleToCheck.Result, transform);
+		environmentHandle = handleToCheck;
 		newEnv.transform.SetAsFirstSibling();
 
 		environmentKey = assetKey;
@@ -362,7 +364,7 @@ public partial class EnvironmentView : MonoBehaviour
 		if (fullEnvironment != null)
 		{
 			environmentKey = "";
-			Addressables.ReleaseInstance(fullEnvironment.gameObject);
+			Addressables.Release(environmentHandle);
 			Destroy(fullEnvironment.gameObject);
 			//unload the game
 			RunnerGameManager.Instance.TurnOffGame();

@@ -377,6 +377,7 @@ public class StageManager : MonoBehaviour
 			Debug.LogError("Tried to access the tempBG controller, but StageManager doesn't have it");
 			yield break;
 		}
+		tempBGView.PreventContinue();
 		tempBGView.ShowImage(assetKey, true, 0.3f);
 		overlay.gameObject.SetActive(value: true);
 		yield return overlay.DOFade(1f, 1f).SetEase(Ease.Linear).From(0f)

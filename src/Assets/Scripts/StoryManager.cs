@@ -279,14 +279,14 @@ public class StoryManager : MonoBehaviour
 					{
 						text6 = text7.Replace("move:", "").Trim();
 					}
-					if (string.IsNullOrWhiteSpace(text6))
-					{
-						text6 = currentSpeaker;
-					}
-					StageManager.Instance.EnterCharacter(text6);
-					StageManager.Instance.MoveCharacter(text6, text5, text4);
-					flag = true;
 				}
+				if (string.IsNullOrWhiteSpace(text6))
+				{
+					text6 = currentSpeaker;
+				}
+				StageManager.Instance.EnterCharacter(text6);
+				StageManager.Instance.MoveCharacter(text6, text5, text4);
+				flag = true;
 				Debug.Log("move " + text6 + " to " + text5 + ", from " + text4);
 			}
 			else if (SanitizeString(array[0]) == "stage")

@@ -108,7 +108,11 @@ namespace UnityEngine.AddressableAssets
 				return list;
 			}));
 
-		public static void Release(AsyncOperationHandle handle) { if (handle.op != null) handle.op.released = true; }
+		public static void Release(AsyncOperationHandle handle)
+		{
+			if (!handle.IsValid()) throw new InvalidOperationException("Attempting to use an invalid operation handle");
+			handle.op.released = true;
+		}
 		public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
 
 		public static bool ReleaseInstance(GameObject instance)

@@ -64,6 +64,7 @@ public class CurtainAnimator : MonoBehaviour
             curPos = rightRect.anchoredPosition;
             curPos.x = rightEndPos;
             rightRect.anchoredPosition = curPos;
+            _canvasGroup.alpha = flag ? 1f : 0;
             gameObject.SetActive(flag);
         }
     }

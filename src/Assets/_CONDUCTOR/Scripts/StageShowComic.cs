@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using DG.Tweening;
 using Unity.VisualScripting;
 using UnityEngine;
@@ -14,6 +15,7 @@ public class StageShowComic : StageShowImage
     [SerializeField] protected Image[] images; 
     protected int currIndex = -1;
     protected float currFadeDuration = .3f;
+    protected List<AsyncOperationHandle<Sprite>> earlierPanelHandles = new List<AsyncOperationHandle<Sprite>>();
 
     public override void ShowImage(string assetKey, bool overridePrefix = false, float fadeDuration = 0.3f)
     {
@@ -32,6 +34,8 @@ public class StageShowComic : StageShowImage
     {
         isLoading = true;
         DialogView.Instance.ToggleClickInput(false);
+        if (_asyncOperationHandle.IsValid())
+            earlierPanelHandles.Add(_asyncOperationHandle);
         _asyncOperationHandle = Addressables.LoadAssetAsync<Sprite>(overridePrefix ? assetKey : "StageImages/" + assetKey);
         _asyncOperationHandle.Completed += OnImageLoaded;
     }
@@ -60,6 +64,8 @@ public class StageShowComic : StageShowImage
         else
         {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
+            DialogView.Instance.ToggleClickInput(true);
+            StoryManager.Instance.Continue();
         }
         isLoading = false;
     }
@@ -110,6 +116,11 @@ public class StageShowComic : StageShowImage
         {
             Addressables.Release(_asyncOperationHandle);
         }
+        foreach (var handle in earlierPanelHandles)
+        {
+            Addressables.Release(handle);
+        }
+        earlierPanelHandles.Clear();
 
         gameObject.SetActive(false);
     }

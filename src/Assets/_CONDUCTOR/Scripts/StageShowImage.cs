@@ -34,6 +34,8 @@ public class StageShowImage : MonoBehaviour
         isLoading = true;
         DialogView.Instance.ToggleClickInput(false);
         string addressableKey = overridePrefix ? assetKey : "StageImages/" + assetKey;
+        if (_asyncOperationHandle.IsValid())
+            Addressables.Release(_asyncOperationHandle);
         _asyncOperationHandle = Addressables.LoadAssetAsync<Sprite>(addressableKey);
         _asyncOperationHandle.Completed += OnImageLoaded;
         AssetKey = addressableKey;
@@ -79,6 +81,11 @@ public class StageShowImage : MonoBehaviour
         else
         {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
+            DialogView.Instance.ToggleClickInput(true);
+            if (!maintainState)
+                StoryManager.Instance.Continue();
+            else
+                maintainState = false;
         }
         isLoading = false;
     }

@@ -61,6 +61,8 @@ public class StageShowStandaloneComic : StageShowComic
         else
         {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
+            DialogView.Instance.ToggleClickInput(true);
+            ToggleReadyToContinue(true);
         }
         isLoading = false;
     }

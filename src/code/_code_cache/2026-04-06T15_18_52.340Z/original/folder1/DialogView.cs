@@ -436,6 +436,10 @@ public partial class DialogView : MonoBehaviour {
 		awaitingArcadeChoices = false;
 		isShowingBespokeChoices = false;
 
+		if (arcadeScreenChoices == null) {
+			return;
+		}
+
 		CanvasGroup group = arcadeScreenChoices.GetOrAddComponent<CanvasGroup>();
 
 		group.DOKill();
@@ -445,7 +449,6 @@ public partial class DialogView : MonoBehaviour {
 			Destroy(arcadeScreenChoices);
 			Addressables.Release(ArcadeScreenAsynchOperationHandle);
 		});
-		Addressables.Release(ArcadeScreenAsynchOperationHandle);
 	}
 
 	//load a bespoke choice screen once, however often the choices are shown
@@ -488,7 +491,9 @@ public partial class DialogView : MonoBehaviour {
 
 	public void CloseNameEntry() {
 		Destroy(nameInputScreen);
-		Addressables.Release(NameInputScreenAsynchOperationHandle);
+		if (NameInputScreenAsynchOperationHandle.IsValid()) {
+			Addressables.Release(NameInputScreenAsynchOperationHandle);
+		}
 	}
 
 	private void ShowNameEntryScreen() {
@@ -523,6 +528,10 @@ public partial class DialogView : MonoBehaviour {
 	}
 	//close whodunnit screen
 	public void HideWhoDunnitScreenChoices() {
+		if (whoDunnitScreenChoices == null) {
+			return;
+		}
+
 		CanvasGroup group = whoDunnitScreenChoices.GetOrAddComponent<CanvasGroup>();
 
 		group.DOKill();
@@ -532,7 +541,6 @@ public partial class DialogView : MonoBehaviour {
 			Destroy(whoDunnitScreenChoices);
 			Addressables.Release(WhoDunnitScreenAsynchOperationHandle);
 		});
-		Addressables.Release(WhoDunnitScreenAsynchOperationHandle);
 	}
 
 	private void ShowWhoDunnitScreenChoices() {
@@ -579,6 +587,10 @@ public partial class DialogView : MonoBehaviour {
 		awaitingLibraryChoices = false;
 		isShowingBespokeChoices = false;
 
+		if (libraryMapScreenChoices == null) {
+			return;
+		}
+
 		CanvasGroup group = libraryMapScreenChoices.GetOrAddComponent<CanvasGroup>();
 
 		group.DOKill();
@@ -588,7 +600,6 @@ public partial class DialogView : MonoBehaviour {
 			Destroy(libraryMapScreenChoices);
 			Addressables.Release(LibraryMapScreenAsynchOperationHandle);
 		});
-		Addressables.Release(LibraryMapScreenAsynchOperationHandle);
 	}
 
 	private void ShowLibraryMapScreenChoices() {
