@@ -40,6 +40,7 @@ public class InkVariableListener : MonoBehaviour
         }
 
         EventManager.StopListening("LoadedSaveState", OnSaveStateLoaded);
+        EventManager.StopListening("StoryInitialized", StartListening);
     }
 
     protected void StartListening(Dictionary<string, object> e)

@@ -300,7 +300,7 @@ public class StageCharacter : MonoBehaviour
             Expression = currentExpression,
             FaceDirection = characterImage.transform.localScale.x,
             xPosition = targetAnchoredPosition.x,
-            IsTalking = characterImage.color == Color.white,
+            IsTalking = characterImage.color.r == 1f,
             Exited = isExiting
         };
     }
