@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -43,7 +44,7 @@ public class EditorTests : Play
 	}
 
 	[Fact]
-	public void SaveIsOfferedOnlyWithANameAndASpeed()
+	public void SaveIsOfferedOnlyWithANameAndASpeedAndSaveAsNewAddsUnderASavedName()
 	{
 		Workbench();
 		Mark();
@@ -53,10 +54,24 @@ public class EditorTests : Play
 		Saw("Refused: SaveAsNew is not interactable");
 		Do("set Speed 6", "click Save");
 		Saw("This level(5) is recognized by level DB and has been updated");
+		Do("click SaveAsNew");
+		Saw("level added to DB with id 9");
 	}
 
 	[Fact]
-	public void LevelsDBRepairsAStaleLatestIDAndOverwritesBySameName()
+	public void AnEmptyLevelsDBOpensANewLevelToSave()
+	{
+		Boot("RunnerWorkbench");
+		var editor = Obj("LevelEditor").GetComponent<RunnerLevelEditor>();
+		((RunnerLevelsDB)typeof(RunnerLevelEditor).GetField("levelsDB", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor)).levels.Clear();
+		Wait(0.5f);
+		Assert.Equal("Rows: 3", Text("Rows"));
+		Do("set LevelName Primo", "set Speed 5", "click Save");
+		Saw("level added to DB with id 9");
+	}
+
+	[Fact]
+	public void LevelsDBRepairsAStaleLatestIDAndOverwritesBySameNameUnderAnotherID()
 	{
 		var db = ScriptableObject.CreateInstance<RunnerLevelsDB>();
 		JsonUtility.FromJsonOverwrite(HostProgram.Asset("Data/RunnerLevelsDB.json"), db);
@@ -64,19 +79,21 @@ public class EditorTests : Play
 		Assert.True(db.AddNewlevel(new RunnerLevelData { name = "Nuovo", speed = 5 }));
 		Assert.Equal(9, db.levels.Last().databaseID);
 		Saw("Warning: A level with that ID already exists! Attempting to repair latestDBID");
-		db.Savelevel(new RunnerLevelData { name = "Lezione: anelli", speed = 9 });
+		db.Savelevel(new RunnerLevelData { databaseID = 42, name = "Lezione: anelli", speed = 9 });
 		Assert.Equal(5, db.levels.Count);
 		Assert.Equal(9f, db.levels[0].speed);
 	}
 
 	[Fact]
-	public void NoFloorGapsSwapsGapsForStandardTiles()
+	public void NoFloorGapsSwapsGapsForStandardTilesAndOpponentsGetTheirOwn()
 	{
 		PlayerPrefs.SetInt("MinigameNoFloorGaps", 1);
 		Workbench();
 		Do("set TileType 5", "click LevelTiles/Tile(Clone)");
 		Assert.NotNull(Obj("TilePreview/Tile(Clone)"));
 		Assert.Null(Obj("LevelTiles/Gap(Clone)"));
+		Do("set TileType 4", "click LevelTiles/Tile(Clone)");
+		Assert.NotNull(Obj("LevelTiles/Opponent(Clone)"));
 	}
 
 	[Fact]

@@ -135,7 +135,7 @@ public class RunnerInputCheck : MonoBehaviour
         // reset alpha
         _canvasGroup.alpha = 0f;
 
-        yield return _canvasGroup.DOFade(1f, 0.3f);
+        yield return _canvasGroup.DOFade(1f, 0.3f).WaitForCompletion();
         awaitingInput = true;
 
         while (!arrowKeysReady || !spaceBarReady)

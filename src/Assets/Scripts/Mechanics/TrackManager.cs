@@ -645,7 +645,7 @@ public class TrackManager : MonoBehaviour
             case TileType.EmptyGap:
                 return templateGapTile;
             case TileType.Opponent:
-                return templateSpikeFloorTile;
+                return templateOpponentTile;
             case TileType.SpikeFloor:
                 return templateSpikeFloorTile;
             case TileType.Ring:

@@ -53,7 +53,7 @@ public class RunnerLevelEditor : MonoBehaviour
     private void Start()
     {
         _levelData = new RunnerLevelData();
-        levelRootStartPos = levelTileRoot.localPosition;
+        levelRootStartPos = levelRoot.localPosition;
         
         
         levelName.onValueChanged.AddListener(arg0 =>
@@ -363,10 +363,11 @@ public class RunnerLevelEditor : MonoBehaviour
     public void LevelSelectDropdownChanged(TMP_Dropdown dropdown)
     {
         dropdownIndex = dropdown.value;
-        _levelData = new RunnerLevelData(levelsDB.levels[dropdownIndex]);
+        if (dropdownIndex < levelsDB.levels.Count)
+            _levelData = new RunnerLevelData(levelsDB.levels[dropdownIndex]);
         RebuildLevel();
         UpdateUI();
-        levelTileRoot.localPosition = levelRootStartPos;
+        levelRoot.localPosition = levelRootStartPos;
     }
 
     public void SaveLevel()

@@ -20,7 +20,7 @@ public class RunnerLevelsDB : ScriptableObject
         }
         
         // If we find a level with that name but a different ID, overwrite that one instead!
-        if (GetlevelIndexByName(levelIn.name) >= 0)
+        if (levelIn.databaseID > 0 && GetlevelIndexByName(levelIn.name) >= 0)
         {
             index = GetlevelIndexByName(levelIn.name);
             levels[index] = new RunnerLevelData(levelIn);

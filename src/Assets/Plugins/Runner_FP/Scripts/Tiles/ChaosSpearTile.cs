@@ -15,6 +15,7 @@ public class ChaosSpearTile : Tile
         base.Init(color, levelRow);
         hurts = true;
         colliderSize = 0.5f;
+        hitTriggered = false;
     }
 
     public override void OnMove(float playerDistance)

@@ -20,6 +20,9 @@ public class MeteorTile : Tile
         hurts = true;
         colliderSize = 0.5f;
         meteorTarget = meteor.localPosition;
+        hitTriggered = false;
+        meteor.gameObject.SetActive(true);
+        shadow.gameObject.SetActive(true);
     }
 
     public override void OnMove(float playerDistance)

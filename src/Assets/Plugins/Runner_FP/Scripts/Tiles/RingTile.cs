@@ -14,6 +14,7 @@ public class RingTile : Tile
         hurts = false;
         colliderSize = 0.75f;
         consumed = false;
+        _animator.gameObject.SetActive(true);
     }
     
     public override void OnPlayerCollided(Player player)

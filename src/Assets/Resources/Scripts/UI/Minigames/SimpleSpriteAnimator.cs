@@ -49,8 +49,9 @@ public class SimpleSpriteAnimator : MonoBehaviour
             {
                 StartAnimation(nextAnimation);
                 nextAnimation = -1;
-                onAnimationComplete?.Invoke();
+                Action onComplete = onAnimationComplete;
                 onAnimationComplete = null;
+                onComplete?.Invoke();
             }
         }
     }
@@ -80,7 +81,7 @@ public class SimpleSpriteAnimator : MonoBehaviour
     public void StartOneShotAnimation(string name, Action OnComplete = null)
     {
         onAnimationComplete = OnComplete;
-        nextAnimation = AnimationsIndex;
+        nextAnimation = nextAnimation >= 0 ? nextAnimation : AnimationsIndex;
         StartAnimation(name);
     }
 
