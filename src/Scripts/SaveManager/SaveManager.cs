@@ -25,8 +25,8 @@ public class SaveDataBinder : SerializationBinder
 {
       private static readonly Type[] saveTypes =
       {
-            typeof(SaveDataList), typeof(List<SaveData>), typeof(SaveData), typeof(SaveData[]),
-            typeof(StageManager.State), typeof(StageCharacter.State), typeof(StageCharacter.State[]),
+            typeof(SaveDataList), typeof(List<SaveData>), typeof(SaveData),
+            typeof(StageManager.State), typeof(StageCharacter.State),
             typeof(GameManager.GameState), typeof(GameManager.ScreenShakeData), typeof(DialogView.DialogState)
       };
 
