@@ -202,8 +202,8 @@ public class InventoryScreen : MonoBehaviour
 			itemCloseup.sprite = item.ItemData.ThumbnailCloseup;
 			zoomView.sprite = item.ItemData.ZoomCloseupOverride;
 
-			Rect test = item.ItemData.ZoomCloseupOverride.rect;
-			zoomBacking.GetComponent<RectTransform>().sizeDelta = new Vector2(test.width, test.height);
+			Rect overrideRect = item.ItemData.ZoomCloseupOverride.rect;
+			zoomBacking.GetComponent<RectTransform>().sizeDelta = new Vector2(overrideRect.width, overrideRect.height);
 		}
 		else
 		{
