@@ -133,7 +133,7 @@ public class SettingsScreen : MonoBehaviour
         }
         else
         {
-            Screen.fullScreenMode = fullScreenMode = FullScreenMode.Windowed;;
+            Screen.fullScreenMode = fullScreenMode = FullScreenMode.Windowed;
         }
         
         UpdateDropdownOptions();
@@ -157,9 +157,9 @@ public class SettingsScreen : MonoBehaviour
 
         for (int i = 0; i < resolutions.Length; i++)
         {
-            bool aspectRatio = Mathf.Approximately((float)resolutions[i].width/(float)resolutions[i].height, (float)16f/9f);
+            bool is16By9 = Mathf.Approximately((float)resolutions[i].width/(float)resolutions[i].height, 16f/9f);
                         
-            if(resolutions[i].refreshRate == currentRefreshRate && aspectRatio)
+            if(resolutions[i].refreshRate == currentRefreshRate && is16By9)
             {
                 filteredResolutions.Add(resolutions[i]);
             }
