@@ -147,7 +147,7 @@ public class SaveDataManager : MonoBehaviour
     
     private SaveData CreateSaveState() 
     {
-        var newSave = new SaveData
+        return new SaveData
         {
             SaveTime = System.DateTime.Now.ToString("MMMM dd, yyyy h:mm tt"),
             StoryState =  StoryManager.Instance.story.state.ToJson(),
@@ -156,8 +156,6 @@ public class SaveDataManager : MonoBehaviour
             AudioState = AudioManager.Instance.GetState(),
             DialogState = DialogView.Instance.GetState()
         };
-
-        return newSave;
     }
     
     public void WriteSaveDataToFile(List<SaveData> data) 
@@ -167,8 +165,6 @@ public class SaveDataManager : MonoBehaviour
             DataList = data
         };
         
-        string json = JsonUtility.ToJson(list);
-
         dataStream = new FileStream(Application.persistentDataPath + "/SaveData.data", FileMode.Create);
         converter.Serialize(dataStream, list);
         dataStream.Close();
