@@ -331,7 +331,7 @@ public class TrackManager : MonoBehaviour
     }
 
     private void SetPlayerPosToCenter() {
-        playerCartPos = new Vector2(-Mathf.FloorToInt((float)(_levelData.TileData.GetLength(1) / 2.0f)), -playerDistanceFromLevelStart);
+        playerCartPos = new Vector2(-Mathf.FloorToInt(_levelData.TileData.GetLength(1) / 2.0f), -playerDistanceFromLevelStart);
     }
 
     private void ClearLevel()
@@ -828,7 +828,7 @@ public class TrackManager : MonoBehaviour
 
         if (!isFinalPush)
         {
-            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), 3).SetEase(Ease.OutQuad);
+            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), 3).SetEase(Ease.OutQuad);
 
             //gramma prize moves over
             var prizeCartPos = new Vector2(-1, 0);
@@ -884,7 +884,7 @@ public class TrackManager : MonoBehaviour
         }
         else if (trainFront.gameObject.activeSelf)
         {
-            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), -14), 3).SetEase(Ease.InOutQuad).WaitForCompletion();
+            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), -14), 3).SetEase(Ease.InOutQuad).WaitForCompletion();
 
             yield return new WaitForSeconds(1.0f);
 
@@ -911,11 +911,11 @@ public class TrackManager : MonoBehaviour
 
             _player.SetVerticalVelocity(5.0f);
 
-            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), -playerDistanceFromLevelStart), 3).SetEase(Ease.OutQuad).WaitForCompletion();
+            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), -playerDistanceFromLevelStart), 3).SetEase(Ease.OutQuad).WaitForCompletion();
         }
         else
         {
-            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), 1).SetEase(Ease.OutQuad);
+            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), 1).SetEase(Ease.OutQuad);
         }
 
         string message3 = "MinigameFinished";
@@ -938,7 +938,7 @@ public class TrackManager : MonoBehaviour
         trainBack.gameObject.SetActive(false);
         trainFront.gameObject.SetActive(true);
 
-        trainFront.Init(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)));
+        trainFront.Init(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f));
 
         yield return StartCoroutine(trainFront.FallFromSky());
     }
