@@ -762,11 +762,11 @@ public class TrackManager : MonoBehaviour
         int[,] rowData = _levelData.TileData;
 
         float timeByLevelEndFromStart = _levelData.numRows / _levelData.speed;
-        float actualDuration = rowIndex > 0 ? Mathf.Clamp01((Time.time - levelStartTime) / timeByLevelEndFromStart) : 0;
+        float progress = rowIndex > 0 ? Mathf.Clamp01((Time.time - levelStartTime) / timeByLevelEndFromStart) : 0;
 
         string message2 = "RunnerUpdateProgress";
         var data2 = new Dictionary<string, object>();
-        data2.Add("progress", actualDuration);
+        data2.Add("progress", progress);
         EventManager.TriggerEvent(message2, data2);
 
         if (levelStartTime < 0 || rowIndex < rowData.GetLength(0) - 1)
