@@ -12,7 +12,7 @@ public class RunnerProgressBar : MonoBehaviour
     private void OnEnable()
     {
         EventManager.StartListening("RunnerUpdateProgress", OnUpdateFill);
-        EventManager.StartListening("RunnerResetLevel", OnSetRingsToWin);
+        EventManager.StartListening("RunnerResetLevel", OnResetLevel);
 
         if (GameManager.Instance?.GetEnvironmentName() == "Final_Push")
         {
@@ -24,7 +24,7 @@ public class RunnerProgressBar : MonoBehaviour
     private void OnDisable()
     {
         EventManager.StopListening("RunnerUpdateProgress", OnUpdateFill);
-        EventManager.StopListening("RunnerResetLevel", OnSetRingsToWin);
+        EventManager.StopListening("RunnerResetLevel", OnResetLevel);
     }
 
     private void OnUpdateFill(Dictionary<string, object> message)
@@ -37,7 +37,7 @@ public class RunnerProgressBar : MonoBehaviour
         fillBar.anchorMax = new Vector2(progress, fillBar.anchorMax.y);
     }
 
-    private void OnSetRingsToWin(Dictionary<string, object> message)
+    private void OnResetLevel(Dictionary<string, object> message)
     {
         OnUpdateFill(new Dictionary<string, object> { { "progress", 0f } });
     }
