@@ -35,7 +35,6 @@ public class MeteorTile : Tile
             sprite.color = Color.Lerp(defaultCol, darkenedCol, blinkCurve.Evaluate(Mathf.Clamp01(MathUtils.Map(p, 0f, 0.5f, 0f, 1f))));
             var t = Mathf.Clamp01(MathUtils.Map(p, 0.5f, 1f, 0f, 1f));
             meteor.localPosition = Vector3.Lerp(meteorStartPoint.localPosition, meteorTarget, t);
-            meteor.localPosition = Vector3.Lerp(meteorStartPoint.localPosition, meteorTarget, t);
             var t2 = Mathf.Clamp01(MathUtils.Map(p, 0.05f, 1f, 0f, 1f));
             shadow.color = Color.Lerp(new Color(0, 0, 0, 0), new Color(0, 0, 0, 0.6f), t2);
             shadow.transform.localScale = Vector3.Lerp(Vector3.zero, new Vector3(0.5f, 0.25f, 1f), t2);
