@@ -89,10 +89,10 @@ public class RunnerLevelEditor : MonoBehaviour
         
         int c = 0;
         var idOptions = new List<TMP_Dropdown.OptionData>();
-        foreach (TileType foo in Enum.GetValues(typeof(TileType)))
+        foreach (TileType tileType in Enum.GetValues(typeof(TileType)))
         {
             c++;
-            TMP_Dropdown.OptionData opt = new TMP_Dropdown.OptionData(foo.ToString());
+            TMP_Dropdown.OptionData opt = new TMP_Dropdown.OptionData(tileType.ToString());
             idOptions.Add(opt);
         }
         tileTypeDropDown.AddOptions(idOptions);
