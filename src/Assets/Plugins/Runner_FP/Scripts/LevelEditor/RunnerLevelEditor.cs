@@ -87,11 +87,9 @@ public class RunnerLevelEditor : MonoBehaviour
             OnEditModeToggled(editMode);
         });
         
-        int c = 0;
         var idOptions = new List<TMP_Dropdown.OptionData>();
         foreach (TileType tileType in Enum.GetValues(typeof(TileType)))
         {
-            c++;
             TMP_Dropdown.OptionData opt = new TMP_Dropdown.OptionData(tileType.ToString());
             idOptions.Add(opt);
         }
