@@ -94,8 +94,7 @@ public partial class FinalPushManager : MonoBehaviour
             case AsyncOperationStatus.Succeeded:
                 if (obj.Result != null)
                 {
-                    GameObject runnerGameObject = GameObject.Instantiate(obj.Result);
-                    runnerGameRoot = runnerGameObject;
+                    runnerGameRoot = GameObject.Instantiate(obj.Result);
                     runnerGameRoot.transform.position = new Vector3(-15.01f, 0.14f, 0);
                     runnerGameController = runnerGameRoot.GetComponentInChildren<TrackManager>();
                     //we bind the level now, but we don't start because the game will crash if it starts before the user hits start
