@@ -331,7 +331,7 @@ public class TrackManager : MonoBehaviour
     }
 
     private void SetPlayerPosToCenter() {
-        playerCartPos = new Vector2(-Mathf.FloorToInt((float)(_levelData.TileData.GetLength(1) / 2.0f)), -playerDistanceFromLevelStart);
+        playerCartPos = new Vector2(-Mathf.FloorToInt(_levelData.TileData.GetLength(1) / 2.0f), -playerDistanceFromLevelStart);
     }
 
     private void ClearLevel()
@@ -762,11 +762,11 @@ public class TrackManager : MonoBehaviour
         int[,] rowData = _levelData.TileData;
 
         float timeByLevelEndFromStart = _levelData.numRows / _levelData.speed;
-        float actualDuration = rowIndex > 0 ? Mathf.Clamp01((Time.time - levelStartTime) / timeByLevelEndFromStart) : 0;
+        float progress = rowIndex > 0 ? Mathf.Clamp01((Time.time - levelStartTime) / timeByLevelEndFromStart) : 0;
 
         string message2 = "RunnerUpdateProgress";
         var data2 = new Dictionary<string, object>();
-        data2.Add("progress", actualDuration);
+        data2.Add("progress", progress);
         EventManager.TriggerEvent(message2, data2);
 
         if (levelStartTime < 0 || rowIndex < rowData.GetLength(0) - 1)
@@ -828,7 +828,7 @@ public class TrackManager : MonoBehaviour
 
         if (!isFinalPush)
         {
-            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), 3).SetEase(Ease.OutQuad);
+            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), 3).SetEase(Ease.OutQuad);
 
             //gramma prize moves over
             var prizeCartPos = new Vector2(-1, 0);
@@ -884,7 +884,7 @@ public class TrackManager : MonoBehaviour
         }
         else if (trainFront.gameObject.activeSelf)
         {
-            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), -14), 3).SetEase(Ease.InOutQuad).WaitForCompletion();
+            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), -14), 3).SetEase(Ease.InOutQuad).WaitForCompletion();
 
             yield return new WaitForSeconds(1.0f);
 
@@ -911,11 +911,11 @@ public class TrackManager : MonoBehaviour
 
             _player.SetVerticalVelocity(5.0f);
 
-            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), -playerDistanceFromLevelStart), 3).SetEase(Ease.OutQuad).WaitForCompletion();
+            yield return DOTween.To(() => playerCartPos, (value) => playerCartPos = value, new Vector2(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), -playerDistanceFromLevelStart), 3).SetEase(Ease.OutQuad).WaitForCompletion();
         }
         else
         {
-            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)), 1).SetEase(Ease.OutQuad);
+            DOTween.To(() => playerCartPos.x, (value) => playerCartPos.x = value, -Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f), 1).SetEase(Ease.OutQuad);
         }
 
         string message3 = "MinigameFinished";
@@ -938,7 +938,7 @@ public class TrackManager : MonoBehaviour
         trainBack.gameObject.SetActive(false);
         trainFront.gameObject.SetActive(true);
 
-        trainFront.Init(-Mathf.Floor((float)(_levelData.TileData.GetLength(1) / 2.0f)));
+        trainFront.Init(-Mathf.Floor(_levelData.TileData.GetLength(1) / 2.0f));
 
         yield return StartCoroutine(trainFront.FallFromSky());
     }
