@@ -119,11 +119,11 @@ public class StoryManager : MonoBehaviour
 	private void UpdateDialog(string text)
 	{
 		text = text.Trim();
-		string[] array = text.Split("::");
-		if (array.Length == 2)
+		string[] parts = text.Split("::");
+		if (parts.Length == 2)
 		{
-			DialogView.Instance.UpdateDialog(array[0].Trim(), array[1].Trim());
-			currentSpeaker = SanitizeString(array[0]);
+			DialogView.Instance.UpdateDialog(parts[0].Trim(), parts[1].Trim());
+			currentSpeaker = SanitizeString(parts[0]);
 			StageManager.Instance.CharacterSpeaks(currentSpeaker);
 		}
 		else
@@ -178,153 +178,150 @@ public class StoryManager : MonoBehaviour
 	private void ParseTag(string tag)
 	{
 		Debug.Log("Found Tag " + tag);
-		bool flag = false;
-		string[] array = tag.Split(':');
-		string text = "Parse as command: " + SanitizeString(array[0]) + "  parameters: ";
-		for (int i = 1; i < array.Length; i++)
+		bool parsed = false;
+		string[] parts = tag.Split(':');
+		string log = "Parse as command: " + SanitizeString(parts[0]) + "  parameters: ";
+		for (int i = 1; i < parts.Length; i++)
 		{
-			text = text + SanitizeString(array[i]) + ", ";
+			log = log + SanitizeString(parts[i]) + ", ";
 		}
-		Debug.Log(text);
-		if (array.Length >= 2)
+		Debug.Log(log);
+		if (parts.Length >= 2)
 		{
-			if (SanitizeString(array[0]) == "expression")
+			if (SanitizeString(parts[0]) == "expression")
 			{
-				string[] array2 = SanitizeString(array[1]).Split("_");
-				if (array2.Length == 2)
+				string[] expressionParts = SanitizeString(parts[1]).Split("_");
+				if (expressionParts.Length == 2)
 				{
-					StageManager.Instance.SetExpression(SanitizeString(array2[0]), SanitizeString(array2[1]));
+					StageManager.Instance.SetExpression(SanitizeString(expressionParts[0]), SanitizeString(expressionParts[1]));
 				}
 				else
 				{
-					StageManager.Instance.SetExpression(currentSpeaker, SanitizeString(array[1]));
+					StageManager.Instance.SetExpression(currentSpeaker, SanitizeString(parts[1]));
 				}
-				flag = true;
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "face")
+			else if (SanitizeString(parts[0]) == "face")
 			{
-				string[] array3 = SanitizeString(array[1]).Split("_");
-				if (array3.Length == 2)
+				string[] faceParts = SanitizeString(parts[1]).Split("_");
+				if (faceParts.Length == 2)
 				{
-					StageManager.Instance.FaceDirection(SanitizeString(array3[0]), SanitizeString(array3[1]));
+					StageManager.Instance.FaceDirection(SanitizeString(faceParts[0]), SanitizeString(faceParts[1]));
 				}
 				else
 				{
-					StageManager.Instance.FaceDirection(currentSpeaker, SanitizeString(array[1]));
+					StageManager.Instance.FaceDirection(currentSpeaker, SanitizeString(parts[1]));
 				}
-				flag = true;
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "enter")
+			else if (SanitizeString(parts[0]) == "enter")
 			{
-				StageManager.Instance.EnterCharacter(SanitizeString(array[1]));
-				flag = true;
+				StageManager.Instance.EnterCharacter(SanitizeString(parts[1]));
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "animateinfrom")
+			else if (SanitizeString(parts[0]) == "animateinfrom")
 			{
-				string text2 = currentSpeaker;
+				string characterName = currentSpeaker;
 				string direction = "";
-				if (array.Length > 1)
+				if (parts.Length > 1)
 				{
-					string[] array4 = SanitizeString(array[1]).Split("_");
-					if (array4.Length > 1)
+					string[] animateParts = SanitizeString(parts[1]).Split("_");
+					if (animateParts.Length > 1)
 					{
-						text2 = SanitizeString(array4[0]);
-						direction = SanitizeString(array4[1]);
+						characterName = SanitizeString(animateParts[0]);
+						direction = SanitizeString(animateParts[1]);
 					}
 					else
 					{
-						direction = SanitizeString(array4[0]);
+						direction = SanitizeString(animateParts[0]);
 					}
 				}
-				StageManager.Instance.AnimateCharacterIn(text2, direction);
-				flag = true;
+				StageManager.Instance.AnimateCharacterIn(characterName, direction);
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "exit")
+			else if (SanitizeString(parts[0]) == "exit")
 			{
-				string[] array5 = SanitizeString(array[1]).Split("_");
-				string text3 = SanitizeString(array5[0]);
-				string direction2 = ((array5.Length > 1) ? SanitizeString(array5[1]) : "");
-				if (text3 == "allinstant")
+				string[] exitParts = SanitizeString(parts[1]).Split("_");
+				string exitTarget = SanitizeString(exitParts[0]);
+				string direction = ((exitParts.Length > 1) ? SanitizeString(exitParts[1]) : "");
+				if (exitTarget == "allinstant")
 				{
 					StageManager.Instance.ClearCharacters();
 				}
-				else if (text3 == "all")
+				else if (exitTarget == "all")
 				{
-					StageManager.Instance.ExitAllCharacters(direction2);
+					StageManager.Instance.ExitAllCharacters(direction);
 				}
 				else
 				{
-					StageManager.Instance.ExitCharacter(text3, direction2);
+					StageManager.Instance.ExitCharacter(exitTarget, direction);
 				}
-				flag = true;
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "move")
+			else if (SanitizeString(parts[0]) == "move")
 			{
-				string[] array6 = SanitizeString(tag).Split(' ');
-				string text4 = "";
-				string text5 = "";
-				string text6 = "";
-				string[] array7 = array6;
-				foreach (string text7 in array7)
+				string[] words = SanitizeString(tag).Split(' ');
+				string fromStagePosition = "";
+				string toStagePosition = "";
+				string characterName = "";
+				foreach (string word in words)
 				{
-					if (text7.Contains("from:"))
+					if (word.Contains("from:"))
 					{
-						text4 = text7.Replace("from:", "").Trim();
+						fromStagePosition = word.Replace("from:", "").Trim();
 					}
-					else if (text7.Contains("to:"))
+					else if (word.Contains("to:"))
 					{
-						text5 = text7.Replace("to:", "").Trim();
+						toStagePosition = word.Replace("to:", "").Trim();
 					}
-					else if (text7.Contains("move:"))
+					else if (word.Contains("move:"))
 					{
-						text6 = text7.Replace("move:", "").Trim();
+						characterName = word.Replace("move:", "").Trim();
 					}
 				}
-				if (string.IsNullOrWhiteSpace(text6))
+				if (string.IsNullOrWhiteSpace(characterName))
 				{
-					text6 = currentSpeaker;
+					characterName = currentSpeaker;
 				}
-				StageManager.Instance.EnterCharacter(text6);
-				StageManager.Instance.MoveCharacter(text6, text5, text4);
-				flag = true;
-				Debug.Log("move " + text6 + " to " + text5 + ", from " + text4);
+				StageManager.Instance.EnterCharacter(characterName);
+				StageManager.Instance.MoveCharacter(characterName, toStagePosition, fromStagePosition);
+				parsed = true;
+				Debug.Log("move " + characterName + " to " + toStagePosition + ", from " + fromStagePosition);
 			}
-			else if (SanitizeString(array[0]) == "stage")
+			else if (SanitizeString(parts[0]) == "stage")
 			{
-				string[] array8 = array[1].Trim().Split("_");
-				if (array8.Length == 2)
+				string[] stageParts = parts[1].Trim().Split("_");
+				if (stageParts.Length == 2)
 				{
-					StageManager.Instance.EnterCharacter(SanitizeString(array8[0]));
-					StageManager.Instance.PositionCharacter(SanitizeString(array8[0]), SanitizeString(array8[1]));
+					StageManager.Instance.EnterCharacter(SanitizeString(stageParts[0]));
+					StageManager.Instance.PositionCharacter(SanitizeString(stageParts[0]), SanitizeString(stageParts[1]));
 				}
 				else
 				{
-					StageManager.Instance.PositionCharacter(currentSpeaker, SanitizeString(array[1].Trim()));
+					StageManager.Instance.PositionCharacter(currentSpeaker, SanitizeString(parts[1].Trim()));
 				}
-				flag = true;
+				parsed = true;
 			}
-			else if (SanitizeString(array[0]) == "bringfront")
+			else if (SanitizeString(parts[0]) == "bringfront")
 			{
-				if (array.Length == 2)
+				if (parts.Length == 2)
 				{
-					StageManager.Instance.BringToFront(SanitizeString(array[1]));
+					StageManager.Instance.BringToFront(SanitizeString(parts[1]));
 				}
-				flag = true;
+				parsed = true;
 			}
 		}
-		else if (SanitizeString(array[0]) == "animatein")
+		else if (SanitizeString(parts[0]) == "animatein")
 		{
-			string characterName = currentSpeaker;
-			string direction3 = "";
-			StageManager.Instance.AnimateCharacterIn(characterName, direction3);
-			flag = true;
+			StageManager.Instance.AnimateCharacterIn(currentSpeaker);
+			parsed = true;
 		}
-		else if (SanitizeString(array[0]) == "bringfront")
+		else if (SanitizeString(parts[0]) == "bringfront")
 		{
 			StageManager.Instance.BringToFront(currentSpeaker);
-			flag = true;
+			parsed = true;
 		}
-		if (!flag)
+		if (!parsed)
 		{
 			Debug.LogError("Failed to parse tag[" + tag + "]");
 		}
@@ -333,10 +330,10 @@ public class StoryManager : MonoBehaviour
 	private string GetTagParam(string tagIn)
 	{
 		string result = "";
-		string[] array = tagIn.Split(":");
-		if (array.Length == 2)
+		string[] parts = tagIn.Split(":");
+		if (parts.Length == 2)
 		{
-			result = array[1].Trim();
+			result = parts[1].Trim();
 		}
 		return result;
 	}
