@@ -400,7 +400,7 @@ public class StageManager : MonoBehaviour
 
 	public void FadeToWhite(float duration, Action onComplete = null)
 	{
-		FadeToColor(overlayWhite, new Color(1f, 1f, 1f, 1f), duration, onComplete);
+		FadeToColor(overlayWhite, Color.white, duration, onComplete);
 	}
 
 	public void FadeFromWhite(float duration, Action onComplete = null)
@@ -410,7 +410,7 @@ public class StageManager : MonoBehaviour
 
 	public void FadeToBlack(float duration, Action onComplete = null)
 	{
-		FadeToColor(overlayBlack, new Color(0f, 0f, 0f, 1f), duration, onComplete);
+		FadeToColor(overlayBlack, Color.black, duration, onComplete);
 	}
 
 	public void FadeFromBlack(float duration, Action onComplete = null)
@@ -488,20 +488,18 @@ public class StageManager : MonoBehaviour
 	public void LoadState(State state)
 	{
 		ClearStage();
-		string[] stageShowImagesActive = state.StageShowImagesActive;
-		foreach (string text in stageShowImagesActive)
+		foreach (string imageEntry in state.StageShowImagesActive)
 		{
-			string[] array2 = text.Split(",");
-			if (array2.Length == 2)
+			string[] parts = imageEntry.Split(",");
+			if (parts.Length == 2)
 			{
-				ShowImage(array2[0].Trim(), array2[1].Trim(), 0f, continueOnFadeIn: false, overridePrefix: true);
+				ShowImage(parts[0].Trim(), parts[1].Trim(), 0f, continueOnFadeIn: false, overridePrefix: true);
 			}
 		}
-		StageCharacter.State[] stageCharacters = state.StageCharacters;
-		foreach (StageCharacter.State state2 in stageCharacters)
+		foreach (StageCharacter.State characterState in state.StageCharacters)
 		{
-			EnterCharacter(state2.Name);
-			charactersOnStage[state2.Name].LoadState(state2);
+			EnterCharacter(characterState.Name);
+			charactersOnStage[characterState.Name].LoadState(characterState);
 		}
 		if ((bool)StoryManager.Instance.GetVariableState("IN_INTERROGATION"))
 		{
@@ -527,25 +525,25 @@ public class StageManager : MonoBehaviour
 	public State GetState()
 	{
 		State state = new State();
-		List<string> list = new List<string>();
-		Dictionary<string, StageShowImage>.Enumerator enumerator = closeupImageViews.GetEnumerator();
-		while (enumerator.MoveNext())
+		List<string> imageEntries = new List<string>();
+		Dictionary<string, StageShowImage>.Enumerator imageEnumerator = closeupImageViews.GetEnumerator();
+		while (imageEnumerator.MoveNext())
 		{
-			KeyValuePair<string, StageShowImage> current = enumerator.Current;
+			KeyValuePair<string, StageShowImage> current = imageEnumerator.Current;
 			if (!string.IsNullOrWhiteSpace(current.Value.AssetKey))
 			{
-				list.Add(current.Key + "," + current.Value.AssetKey);
+				imageEntries.Add(current.Key + "," + current.Value.AssetKey);
 			}
 		}
-		state.StageShowImagesActive = list.ToArray();
-		List<StageCharacter.State> list2 = new List<StageCharacter.State>();
-		Dictionary<string, StageCharacter>.Enumerator enumerator2 = charactersOnStage.GetEnumerator();
-		while (enumerator2.MoveNext())
+		state.StageShowImagesActive = imageEntries.ToArray();
+		List<StageCharacter.State> characterStates = new List<StageCharacter.State>();
+		Dictionary<string, StageCharacter>.Enumerator characterEnumerator = charactersOnStage.GetEnumerator();
+		while (characterEnumerator.MoveNext())
 		{
-			KeyValuePair<string, StageCharacter> current2 = enumerator2.Current;
-			list2.Add(current2.Value.GetState());
+			KeyValuePair<string, StageCharacter> current = characterEnumerator.Current;
+			characterStates.Add(current.Value.GetState());
 		}
-		state.StageCharacters = list2.ToArray();
+		state.StageCharacters = characterStates.ToArray();
 		state.isSepia = overlaySepia.gameObject.activeSelf;
 		state.hasBlackOverlay = overlayBlack.gameObject.activeSelf;
 		state.hasWhiteOverlay = overlayWhite.gameObject.activeSelf;
