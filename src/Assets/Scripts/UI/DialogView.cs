@@ -480,8 +480,6 @@ public partial class DialogView : MonoBehaviour {
 			arcadeScreenChoices = go;
 
 			go.GetComponent<CanvasGroup>().DOFade(1f, 0.3f).SetEase(Ease.InOutCubic).From(0f);
-			ArcadeScreen s = go.GetComponent<ArcadeScreen>();
-			
 		}
 	}
 
@@ -497,10 +495,10 @@ public partial class DialogView : MonoBehaviour {
 	}
 
 	private void ShowNameEntryScreen() {
-		LoadScreen(ref NameInputScreenAsynchOperationHandle, "NameEntryScreen", NameEntryScreen);
+		LoadScreen(ref NameInputScreenAsynchOperationHandle, "NameEntryScreen", NameEntryScreenLoaded);
 	}
 
-	private void NameEntryScreen(AsyncOperationHandle<GameObject> obj) {
+	private void NameEntryScreenLoaded(AsyncOperationHandle<GameObject> obj) {
 		if (obj.Status != AsyncOperationStatus.Succeeded) {
 			if (obj.Status == AsyncOperationStatus.Failed) {
 				Debug.LogError("Failed to load name input");
@@ -622,8 +620,6 @@ public partial class DialogView : MonoBehaviour {
 			libraryMapScreenChoices = go;
 
 			go.GetComponent<CanvasGroup>().DOFade(1f, 0.3f).SetEase(Ease.InOutCubic).From(0f);
-
-			LibraryMapScreen l = go.GetComponent<LibraryMapScreen>();
 		}
 	}
 
