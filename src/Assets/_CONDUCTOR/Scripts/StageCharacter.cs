@@ -110,11 +110,11 @@ public class StageCharacter : MonoBehaviour
 
     public void Exit(string direction = "")
     {
-        var playerOffset = 6 * 25f;
+        var slideOffset = 6 * 25f;
         if (!string.IsNullOrEmpty(direction))
         {
             if (direction.Equals("left"))
-                playerOffset *= -1f;
+                slideOffset *= -1f;
             else if (direction.Equals("inplace"))
             {
                 StartCoroutine(FadeInPlace(isExit: true));
@@ -122,10 +122,10 @@ public class StageCharacter : MonoBehaviour
             }
         }
         else if (Mathf.Approximately(targetAnchoredPosition.x, 0f))
-            playerOffset *= characterImage.transform.localScale.x;
+            slideOffset *= characterImage.transform.localScale.x;
         else if (targetAnchoredPosition.x < 0f)
-            playerOffset *= -1f;
-        targetAnchoredPosition.x += playerOffset;
+            slideOffset *= -1f;
+        targetAnchoredPosition.x += slideOffset;
         isAnimating = true;
         isExiting = true;
     }
@@ -162,11 +162,11 @@ public class StageCharacter : MonoBehaviour
         var col = characterImage.color;
         col.a = 0f;
         characterImage.color = col;
-        float playerOffset = 6 * 25f;
+        float slideOffset = 6 * 25f;
         if (!string.IsNullOrEmpty(startFrom))
         {
             if (startFrom.Equals("left"))
-                playerOffset *= -1f;
+                slideOffset *= -1f;
             else if (startFrom.Equals("inplace"))
             {
                 StartCoroutine(FadeInPlace(isExit: false));
@@ -174,10 +174,10 @@ public class StageCharacter : MonoBehaviour
             }
         }
         else
-            playerOffset *= characterImage.transform.localScale.x;
+            slideOffset *= characterImage.transform.localScale.x;
 
         var pos = characterTransform.anchoredPosition;
-        pos.x += playerOffset;
+        pos.x += slideOffset;
         characterTransform.anchoredPosition = pos;
         isAnimating = true;
     }
