@@ -71,34 +71,31 @@ public class StageShowImage : MonoBehaviour
             }
             else
             {
-                DialogView.Instance.ToggleClickInput(true);
-                if (!maintainState)
-                    StoryManager.Instance.Continue();
-                else
-                    maintainState = false;
+                ResumeStory();
             }
         }
         else
         {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
-            DialogView.Instance.ToggleClickInput(true);
-            if (!maintainState)
-                StoryManager.Instance.Continue();
-            else
-                maintainState = false;
+            ResumeStory();
         }
         isLoading = false;
+    }
+
+    protected void ResumeStory()
+    {
+        DialogView.Instance.ToggleClickInput(true);
+        if (!maintainState)
+            StoryManager.Instance.Continue();
+        else
+            maintainState = false;
     }
 
     protected virtual IEnumerator AnimateIn()
     {
         yield return _canvasGroup.DOFade(1f, fadeDuration).SetEase(Ease.OutQuad).WaitForCompletion();
         yield return new WaitForSeconds(1f);
-        DialogView.Instance.ToggleClickInput(true);
-        if (!maintainState)
-            StoryManager.Instance.Continue();
-        else
-            maintainState = false;
+        ResumeStory();
     }
 
     protected virtual IEnumerator AnimateOut(Action onComplete = null)

@@ -38,11 +38,7 @@ public class StageShowWhiteboard : StageShowImage
 
         onScreen = true;
         yield return new WaitForSeconds(1f);
-        DialogView.Instance.ToggleClickInput(true);
-        if (!maintainState)
-            StoryManager.Instance.Continue();
-        else
-            maintainState = false;
+        ResumeStory();
     }
 
     protected override IEnumerator AnimateOut(System.Action onComplete = null)
